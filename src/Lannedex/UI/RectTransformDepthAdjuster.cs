@@ -1,0 +1,32 @@
+using UnityEngine;
+
+namespace Lannedex.UI
+{
+	[AddComponentMenu("Lannedex/UI/uGUI/Rect Transform Depth Adjuster")]
+	[RequireComponent(typeof(RectTransform))]
+	public class RectTransformDepthAdjuster : MonoBehaviour 
+	{
+		public void AdjastScale()
+		{
+			var canvas = GetComponentInParent<Canvas>();
+			// Only perspective cameras are handled. Scale grows with distance so the element keeps
+			// its apparent size.
+			if (canvas != null && !canvas.worldCamera.orthographic)
+			{
+				var defaultDistance = canvas.planeDistance;
+				// With planeDistance 100, canvas z scale 1 and local z 50, the factor is 150 / 100
+				// = 1.5.
+				var adjastedDistance = canvas.planeDistance + canvas.gameObject.transform.lossyScale.z * transform.localPosition.z;
+				var adjastFactor = adjastedDistance / defaultDistance;
+				transform.localScale = Vector3.one * adjastFactor;
+			}
+		}
+
+		void Start()
+		{
+			AdjastScale();
+			// Runs once.
+			enabled = false;
+		}
+	}
+}
