@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using Lannedex.Util;
 
-using Generater2;
+using static Generater2;
 
 /// <summary>
 /// Opens and closes one object by blending its local transform toward an offset; the static lists
