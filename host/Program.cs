@@ -11,7 +11,10 @@ public static class Program
 {
 	public static int Main(string[] args)
 	{
-		TextReader input = args.Length > 0 ? File.OpenText(args[0]) : Console.In;
+		// -v keeps the game's own log lines (Debug.Log); errors print either way.
+		Debug.logEnabled = Array.IndexOf(args, "-v") >= 0;
+		var files = Array.FindAll(args, a => a != "-v");
+		TextReader input = files.Length > 0 ? File.OpenText(files[0]) : Console.In;
 		var scene = MainScene.Build();
 		Frame.Step();
 		string line;
