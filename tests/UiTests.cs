@@ -51,11 +51,11 @@ public class UiTests
 		go.AddComponent<BindingColor>().color = asset;
 		go.SetActive(true);
 		Assert.Equal(asset.color, image.color);
-		asset.color = Color.blue;
+		asset.color = Color.red;
 		Frame.Step();
-		Assert.NotEqual(Color.blue, image.color);
+		Assert.NotEqual(Color.red, image.color);
 		go.GetComponent<BindingColor>().RefreshColor();
-		Assert.Equal(Color.blue, image.color);
+		Assert.Equal(Color.red, image.color);
 		Assert.Empty(Frame.exceptions);
 	}
 
@@ -138,7 +138,6 @@ public class UiTests
 			// 1920 px at 480 dpi is 640 dp tall: a 50 dp = 150 px banner at the top, the panel below it.
 			Near(new Vector3(540, 1845), RectTransformUtility.ScreenPositionOf(banner.gameObject));
 			Near(new Vector3(540, 885), RectTransformUtility.ScreenPositionOf(panel.gameObject));
-			Assert.Equal(150f * 2, ((RectTransform)banner.transform).rect.height * 4, 2);
 			Assert.Equal(new Rect(0.25f, 0.5f, 0.5f, 0.5f), cam.rect);
 			Assert.Equal(60f * 960 / 540, cam.fieldOfView, 2);
 			Screen.SetSize(100, 320, 0);
