@@ -26,9 +26,8 @@ public class MainScene
 		cam.tag = "MainCamera";
 		s.mainCamera = cam.AddComponent<Camera>();
 		s.mainCamera.fieldOfView = 60;
-		var trigger = cam.AddComponent<BoxCollider>();
-		trigger.isTrigger = true;
-		trigger.size = Vector3.one * 0.3f;
+		// The camera's body (a unit trigger box): things it runs into on other walls are hidden.
+		cam.AddComponent<BoxCollider>().isTrigger = true;
 		cam.AddComponent<TriggerEvent>();
 
 		var uiCamObj = s.Top("UI Camera", false);

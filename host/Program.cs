@@ -11,11 +11,18 @@ public static class Program
 {
 	public static int Main(string[] args)
 	{
-		// -v keeps the game's own log lines (Debug.Log); errors print either way.
-		Debug.logEnabled = Array.IndexOf(args, "-v") >= 0;
-		var files = Array.FindAll(args, a => a != "-v");
+		// "log" keeps the game's own log lines (Debug.Log); errors print either way.
+		Debug.logEnabled = Array.IndexOf(args, "log") >= 0;
+		// NAME=VALUE sets a GameScript field of the scene (genRoomSeed=5 debugBoot=true ...).
+		var sets = Array.FindAll(args, a => a.Contains("="));
+		var files = Array.FindAll(args, a => a != "log" && !a.Contains("="));
 		TextReader input = files.Length > 0 ? File.OpenText(files[0]) : Console.In;
-		var scene = MainScene.Build();
+		var scene = MainScene.Build(g => {
+			foreach (var a in sets) {
+				var f = typeof(GameScript).GetField(a.Substring(0, a.IndexOf('=')));
+				f.SetValue(g, Convert.ChangeType(a.Substring(a.IndexOf('=') + 1), f.FieldType, CultureInfo.InvariantCulture));
+			}
+		});
 		Frame.Step();
 		string line;
 		while ((line = input.ReadLine()) != null) {
@@ -37,19 +44,22 @@ public static class Program
 	public static string Run(MainScene scene, string line)
 	{
 		var a = line.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+		// A path may hold spaces ("Main Camera"): it runs to the end of the line, or to DX DY.
+		var path = string.Join(" ", a, 1, Math.Max(0, a.Length - (a[0] == "drag" ? 3 : 1)));
 		var sb = new StringBuilder();
+		int heard = AudioSource.history.Count;
 		switch (a[0]) {
 		case "wait":
 			Frame.Run(Num(a[1]));
 			break;
 		case "tap":
-			if (!EventSystem.Tap(Find(scene, a[1]))) {
-				sb.AppendLine("! nothing took the tap");
+			if (!EventSystem.Tap(Find(scene, path))) {
+				sb.AppendLine("! nothing took the tap (inactive, or the screens are changing)");
 			}
 			Frame.Step();
 			break;
 		case "drag":
-			EventSystem.Drag(Find(scene, a[1]), new Vector2(Num(a[2]), Num(a[3])));
+			EventSystem.Drag(Find(scene, path), new Vector2(Num(a[a.Length - 2]), Num(a[a.Length - 1])));
 			Frame.Step();
 			break;
 		case "key":
@@ -58,14 +68,20 @@ public static class Program
 			break;
 		case "show":
 			if (a.Length > 1) {
-				Show(Find(scene, a[1]).transform, 0, sb);
+				Show(Find(scene, path).transform, 0, sb);
 			} else {
+				var cam = scene.mainCamera.transform;
+				sb.AppendLine("camera at " + cam.position + " facing " + cam.forward);
 				Show(scene.uiCanvas.transform, 0, sb);
 				Show(scene.room.transform, 0, sb);
 			}
 			break;
 		default:
 			throw new ArgumentException("unknown command: " + a[0]);
+		}
+		if (AudioSource.history.Count > heard) {
+			sb.Append("~ ").Append(string.Join(" ", AudioSource.history.GetRange(heard, AudioSource.history.Count - heard)));
+			sb.AppendLine(AudioListener.volume == 0 ? " (muted)" : "");
 		}
 		return sb.ToString();
 	}
@@ -112,9 +128,26 @@ public static class Program
 		if (thing != null && thing.uid >= 0) {
 			sb.Append(" uid=").Append(thing.uid);
 		}
+		if (thing != null && FocusableScript.GetCurrent() != null && FocusableScript.GetCurrent().gameObject == go) {
+			sb.Append(" [focus]");
+		}
+		var open = go.GetComponent<OpenableScript>();
+		if (open != null && open.IsOpen()) {
+			sb.Append(" [open]");
+		}
 		var lck = go.GetComponent<LockScript>();
 		if (lck != null) {
-			sb.Append(" lock=").Append(lck.Type).Append(lck.IsUnlock() ? " open" : "");
+			sb.Append(" lock=").Append(lck.Type).Append(lck.IsUnlock() ? " unlocked" : "");
+		}
+		var image = go.GetComponent<Image>();
+		if (image != null && image.sprite != null) {
+			sb.Append(" <").Append(image.sprite.name).Append('>');
+		}
+		if (image != null && image.fillAmount < 1) {
+			sb.Append(" fill=").Append(image.fillAmount.ToString("F2", CultureInfo.InvariantCulture));
+		}
+		if (go.GetComponent<ItemFrame>() != null && image.color == GameScript.Instance.colorSet[2].color) {
+			sb.Append(" [selected]");
 		}
 		var text = go.GetComponent<Text>();
 		if (text != null) {

@@ -38,10 +38,7 @@ namespace UnityEngine.Events
 			(m_PersistentCalls ?? (m_PersistentCalls = new List<PersistentCall>())).Add(call);
 		}
 
-		public void RemoveAllListeners() { runtime.Clear(); }
-
 		protected void AddDelegate(Delegate d) { runtime.Add(d); }
-		protected void RemoveDelegate(Delegate d) { runtime.Remove(d); }
 
 		// Persistent calls run first, then a snapshot of the runtime listeners is returned to run.
 		protected Delegate[] InvokePersistent(Type argType, object arg, bool hasArg)
@@ -124,7 +121,6 @@ namespace UnityEngine.Events
 	public class UnityEvent : UnityEventBase
 	{
 		public void AddListener(UnityAction call) { AddDelegate(call); }
-		public void RemoveListener(UnityAction call) { RemoveDelegate(call); }
 
 		public void Invoke()
 		{
@@ -136,7 +132,6 @@ namespace UnityEngine.Events
 	public class UnityEvent<T0> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0> call) { AddDelegate(call); }
-		public void RemoveListener(UnityAction<T0> call) { RemoveDelegate(call); }
 
 		public void Invoke(T0 arg0)
 		{
