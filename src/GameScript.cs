@@ -733,7 +733,7 @@ public class GameScript : MonoBehaviour {
             s.duration = 0.25f;
             s.onFinished = new UnityEvent ();
             s.onFinished.AddListener (() => {
-                Destroy(gem);
+                Destroy(gem.gameObject);
             });
             gemEffect.SetActive (false);
         } else {

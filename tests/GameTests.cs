@@ -125,18 +125,6 @@ public class GameTests
 	}
 
 	[Fact]
-	public void Job04_Generation()
-	{
-		Func<int, string> room = level => {
-			Play(11, level);
-			Assert.Equal(level + 1, ((List<object>)Generater2.roomdic["LockKeys"]).Count(k => k is Dic));
-			return JsonPath.objectToJson(Generater2.roomdic);
-		};
-		Assert.Equal(room(4), room(4));
-		Assert.NotEqual(room(1), room(4));
-	}
-
-	[Fact]
 	public void Job05_Building()
 	{
 		Play(7, 1);

@@ -174,6 +174,7 @@ public class UiTests
 		parent.localScale = new Vector3(2, 4, 0.5f);
 		var child = new GameObject("C").transform;
 		child.SetParent(parent, false);
+		child.localScale = new Vector3(4, 4, 4);
 		child.gameObject.AddComponent<ForceScale>().absoluteScale = new Vector3(3, 3, 3);
 		Frame.Step();
 		// Pushed back, the 100-unit element still spans 100 pixels.

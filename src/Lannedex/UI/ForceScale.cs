@@ -10,9 +10,9 @@ namespace Lannedex.UI
 		void Start()
 		{
 			// Runs once. Dividing by lossyScale makes the world scale equal absoluteScale.
-			transform.localScale = new Vector3(absoluteScale.x/transform.lossyScale.x,
-				absoluteScale.y/transform.lossyScale.y,
-				absoluteScale.z/transform.lossyScale.z);
+			transform.localScale = new Vector3(absoluteScale.x*transform.localScale.x/transform.lossyScale.x,
+				absoluteScale.y*transform.localScale.y/transform.lossyScale.y,
+				absoluteScale.z*transform.localScale.z/transform.lossyScale.z);
 		}
 	}
 }
