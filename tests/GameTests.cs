@@ -521,6 +521,19 @@ public class GameTests
 	}
 
 	[Fact]
+	public void Rules_GemLeavesTheScene()
+	{
+		Play(7, 1);
+		var gem = Thing("Gem").getable;
+		var go = gem.gameObject;
+		Assert.True(TS.TapUntil(go, () => gem.isGet));
+		TS.Tap("TouchScreen", 1);
+		Assert.Equal(4, G.hintItem);
+		Assert.True(go == null);
+		Assert.Equal(0, G.hintPos.childCount);
+	}
+
+	[Fact]
 	public void Rules_GroupOpening()
 	{
 		TS.Start();
