@@ -4,19 +4,16 @@ namespace Lannedex.UI
 {
   /// <summary>
   /// Emits emissionRate particles a second from the centre of its rect, each flying off in a
-  /// random direction at speed and shrinking from startSize to endSize as it fades from
-  /// startColor to endColor.
+  /// random direction and shrinking and fading away over its life.
   /// </summary>
   [AddComponentMenu("Lannedex/UI/uGui Particle System")]
   public class uGuiParticleSystem : uGuiParticleBase
   {
     public float emissionRate = 10.0f;
-    public float lifeTime = 1.0f;
-    public float speed = 100.0f;
-    public float startSize = 20.0f;
-    public float endSize = 0.0f;
-    public Color startColor = Color.white;
-    public Color endColor = Color.clear;
+
+    private const float LIFETIME = 1.0f;
+    private const float SPEED = 100.0f;
+    private const float SIZE = 20.0f;
 
     float emission;
 
@@ -30,9 +27,9 @@ namespace Lannedex.UI
         {
           emission -= 1.0f;
           float rad = Random.value * Mathf.PI * 2.0f;
-          Vector2 velocity = new Vector2(Mathf.Cos(rad), Mathf.Sin(rad)) * speed;
-          AddParticle(lifeTime, 0.0f, center, velocity, 0.0f, startSize, startColor, 0.0f,
-            velocity, 0.0f, endSize, endColor, 0.0f);
+          Vector2 velocity = new Vector2(Mathf.Cos(rad), Mathf.Sin(rad)) * SPEED;
+          AddParticle(LIFETIME, 0.0f, center, velocity, 0.0f, SIZE, Color.white, 0.0f,
+            velocity, 0.0f, 0.0f, Color.clear, 0.0f);
         }
       }
       base.Update();
