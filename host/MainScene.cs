@@ -26,8 +26,11 @@ public class MainScene
 		cam.tag = "MainCamera";
 		s.mainCamera = cam.AddComponent<Camera>();
 		s.mainCamera.fieldOfView = 60;
-		// The camera's body (a unit trigger box): things it runs into on other walls are hidden.
-		cam.AddComponent<BoxCollider>().isTrigger = true;
+		// The camera's body (a 0.5 m trigger box): things it runs into on other walls are hidden. It
+		// is small enough to pass over the furniture under a focused thing (locks are focused from 0.5 m).
+		var body = cam.AddComponent<BoxCollider>();
+		body.isTrigger = true;
+		body.size = new Vector3(0.5f, 0.5f, 0.5f);
 		cam.AddComponent<TriggerEvent>();
 
 		var uiCamObj = s.Top("UI Camera", false);
