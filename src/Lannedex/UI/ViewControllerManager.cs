@@ -56,8 +56,8 @@ namespace Lannedex.UI
       public ViewController target;
     }
 
-    private List<ViewController> stack;
-    private List<Request> requests;
+    private List<ViewController> stack = new List<ViewController>();
+    private List<Request> requestQueue = new List<Request>();
     private Phase phase = Phase.Idle;
     private Request current;
     private ViewController hideView;
@@ -73,26 +73,7 @@ namespace Lannedex.UI
     /// </summary>
     public List<ViewController> viewStack
     {
-      get
-      {
-        if (stack == null)
-        {
-          stack = new List<ViewController>();
-        }
-        return stack;
-      }
-    }
-
-    private List<Request> requestQueue
-    {
-      get
-      {
-        if (requests == null)
-        {
-          requests = new List<Request>();
-        }
-        return requests;
-      }
+      get { return stack; }
     }
 
     /// <summary>
