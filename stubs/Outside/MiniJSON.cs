@@ -5,6 +5,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 
 namespace MiniJSON
@@ -58,6 +59,9 @@ namespace MiniJSON
 			}
 		}
 
+		// Strings keep their characters as they are, but for the ones JSON must escape.
+		static readonly JsonSerializerOptions stringOptions = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+
 		// Writes a value as JSON text: dictionaries, lists, strings, numbers, bools and null.
 		public static string Serialize(object obj)
 		{
@@ -71,7 +75,7 @@ namespace MiniJSON
 			if (obj == null) {
 				sb.Append("null");
 			} else if (obj is string || obj is char || obj is Enum) {
-				sb.Append(JsonSerializer.Serialize(obj.ToString()));
+				sb.Append(JsonSerializer.Serialize(obj.ToString(), stringOptions));
 			} else if (obj is bool) {
 				sb.Append((bool)obj ? "true" : "false");
 			} else if (obj is IDictionary) {
@@ -83,7 +87,7 @@ namespace MiniJSON
 						sb.Append(',');
 					}
 					first = false;
-					sb.Append(JsonSerializer.Serialize(kv.Key.ToString())).Append(':');
+					sb.Append(JsonSerializer.Serialize(kv.Key.ToString(), stringOptions)).Append(':');
 					Write(sb, kv.Value);
 				}
 				sb.Append('}');
@@ -103,7 +107,7 @@ namespace MiniJSON
 			} else if (obj is IConvertible) {
 				sb.Append(Convert.ToString(obj, CultureInfo.InvariantCulture));
 			} else {
-				sb.Append(JsonSerializer.Serialize(obj.ToString()));
+				sb.Append(JsonSerializer.Serialize(obj.ToString(), stringOptions));
 			}
 		}
 	}

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Text;
 using UnityEngine;
 
 namespace Lannedex.Util
@@ -212,113 +211,48 @@ namespace Lannedex.Util
     /// </summary>
     public static string objectToJson(object obj)
     {
-      var sb = new StringBuilder();
-      WriteJson(sb, obj);
-      return sb.ToString();
+      return MiniJSON.Json.Serialize(ToPlain(obj));
     }
 
-    static void WriteJson(StringBuilder sb, object obj)
+    /// <summary>
+    /// The value with every Color and Vector in it turned into a list of its numbers.
+    /// </summary>
+    static object ToPlain(object obj)
     {
-      if (obj == null)
-      {
-        sb.Append("null");
-      }
-      else if (obj is string || obj is char || obj is Enum)
-      {
-        WriteString(sb, obj.ToString());
-      }
-      else if (obj is bool)
-      {
-        sb.Append((bool)obj ? "true" : "false");
-      }
-      else if (obj is float || obj is double || obj is decimal)
-      {
-        sb.Append(Convert.ToDouble(obj).ToString("R", CultureInfo.InvariantCulture));
-      }
-      else if (IsNumber(obj))
-      {
-        sb.Append(Convert.ToString(obj, CultureInfo.InvariantCulture));
-      }
-      else if (obj is Color)
+      if (obj is Color)
       {
         var c = (Color)obj;
-        WriteJson(sb, new List<object> { c.r, c.g, c.b, c.a });
+        return new List<object> { c.r, c.g, c.b, c.a };
       }
-      else if (obj is Vector2)
+      if (obj is Vector2)
       {
         var v = (Vector2)obj;
-        WriteJson(sb, new List<object> { v.x, v.y });
+        return new List<object> { v.x, v.y };
       }
-      else if (obj is Vector3)
+      if (obj is Vector3)
       {
         var v = (Vector3)obj;
-        WriteJson(sb, new List<object> { v.x, v.y, v.z });
+        return new List<object> { v.x, v.y, v.z };
       }
-      else if (obj is IDictionary)
+      if (obj is IDictionary)
       {
-        sb.Append('{');
-        bool first = true;
+        var dic = new Dictionary<string, object>();
         foreach (DictionaryEntry kv in (IDictionary)obj)
         {
-          if (!first)
-          {
-            sb.Append(',');
-          }
-          first = false;
-          WriteString(sb, kv.Key.ToString());
-          sb.Append(':');
-          WriteJson(sb, kv.Value);
+          dic[kv.Key.ToString()] = ToPlain(kv.Value);
         }
-        sb.Append('}');
+        return dic;
       }
-      else if (obj is IEnumerable)
+      if (obj is IEnumerable && !(obj is string))
       {
-        sb.Append('[');
-        bool first = true;
+        var list = new List<object>();
         foreach (object v in (IEnumerable)obj)
         {
-          if (!first)
-          {
-            sb.Append(',');
-          }
-          first = false;
-          WriteJson(sb, v);
+          list.Add(ToPlain(v));
         }
-        sb.Append(']');
+        return list;
       }
-      else
-      {
-        WriteString(sb, obj.ToString());
-      }
-    }
-
-    static void WriteString(StringBuilder sb, string s)
-    {
-      sb.Append('"');
-      foreach (char c in s)
-      {
-        switch (c)
-        {
-          case '"': sb.Append("\\\""); break;
-          case '\\': sb.Append("\\\\"); break;
-          case '\n': sb.Append("\\n"); break;
-          case '\r': sb.Append("\\r"); break;
-          case '\t': sb.Append("\\t"); break;
-          case '\b': sb.Append("\\b"); break;
-          case '\f': sb.Append("\\f"); break;
-          default:
-            if (c < ' ')
-            {
-              sb.Append("\\u").Append(((int)c).ToString("x4"));
-            }
-            else
-            {
-              sb.Append(c);
-            }
-            break;
-        }
-      }
-      sb.Append('"');
+      return obj;
     }
 
     /// <summary>
