@@ -1644,9 +1644,9 @@ public class Generater2
 
                     for (int i = 0; i < digits; i++)
                     {
-                        // Only the first mark is a primary key. The rest are placed freely and
-                        // share Name codestr+level with the lock's UnlockCode.
-                        Dictionary<string, object> obj2 = MakeKeyThing(codestr, i == 0, level);
+                        // Only the first mark is a primary key, where a further lock follows (isPrimaryKye).
+                        // The rest are placed freely and share Name codestr+level with the lock's UnlockCode.
+                        Dictionary<string, object> obj2 = MakeKeyThing(codestr, isPrimaryKye && i == 0, level);
                         if (obj2 != null)
                         {
                             obj2["Name"] = codestr + level;

@@ -90,6 +90,26 @@ public class RoomTests
 		Assert.NotEqual(a, Lannedex.Util.JsonPath.objectToJson(Make(30, 4243)));
 	}
 
+	// A thing that is its own lock (a Safe) always gets its code: at the outermost level no
+	// further lock follows, so no mark is a primary key that only such a thing could hold.
+	[Fact]
+	public void SelfLockingThingsAlwaysHaveTheirCode()
+	{
+		// Level 1 with seed 9, 27 or 30 and level 2 with 19 or 24 left a Safe with no code.
+		for (int level = 1; level <= 5; level++) {
+			foreach (int seed in new[] { 9, 19, 24, 27, 30 }) {
+				var up = new Dictionary<Dic, Dic>();
+				Walk(Make(level, seed), null, up);
+				foreach (var d in up.Keys.Where(d => d.ContainsKey("Thing") && Generater2.GetThing(d["Thing"].ToString()) != null)) {
+					var info = Generater2.GetThing(d["Thing"].ToString());
+					if (info.entrys != null && info.raw.ContainsKey("Unlocks")) {
+						Assert.True(d.ContainsKey("UnlockCode"), d["Thing"] + " at level " + level + " has no code");
+					}
+				}
+			}
+		}
+	}
+
 	[Fact]
 	public void LoadingTheMasterAgainKeepsItsListsAndItsRooms()
 	{
