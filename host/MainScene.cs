@@ -81,7 +81,7 @@ public class MainScene
 
 		var gemEffect = UI("GemEffect", ui);
 		Rect(gemEffect, 0.5f, 0.5f, 0.5f, 0.5f, 0, 60, 400, 400);
-		gemEffect.AddComponent<Image>();
+		gemEffect.AddComponent<Image>().raycastTarget = false;
 		gemEffect.SetActive(false);
 		var hintPos = Rect(UI("HintPos", ui), 1, 1, 1, 1, -60, -60, 0, 0);
 		var timePos = Rect(UI("TimePos", ui), 0, 1, 0, 1, 60, -60, 0, 0);

@@ -54,7 +54,7 @@ public static class Program
 			break;
 		case "tap":
 			if (!EventSystem.Tap(Find(scene, path))) {
-				sb.AppendLine("! nothing took the tap (inactive, or the screens are changing)");
+				sb.AppendLine("! nothing took the tap (inactive, out of reach, or the screens are changing)");
 			}
 			Frame.Step();
 			break;

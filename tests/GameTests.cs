@@ -155,12 +155,13 @@ public class GameTests
 		Assert.Equal(45, Vector3.Angle(f0, Cam.forward), 0);
 		TS.Tap("GameMenu(Clone)/Left", 1);
 		Assert.Equal(0, Vector3.Angle(f0, Cam.forward), 0);
-		EventSystem.Drag(Thing("Wall").gameObject, new Vector2(-400, 0));
+		// A drag on the wall in view (on its padlock) pans.
+		EventSystem.Drag(Thing("Padlock").gameObject, new Vector2(-400, 0));
 		Frame.Run(1);
 		Assert.Equal(45, Vector3.Angle(f0, Cam.forward), 0);
 		var desk = Thing("Key1").GetRootFocusable();
 		var far = (Cam.position - desk.transform.position).magnitude;
-		TS.Tap(Thing("Key1").gameObject, 1);
+		TS.Reach(Thing("Key1").gameObject, 1);
 		Assert.True(desk.IsCurrentFocusble());
 		Assert.True((Cam.position - desk.transform.position).magnitude < far - 0.5f);
 		TS.Find("GameMenu(Clone)/Back/BackImage");
@@ -241,6 +242,7 @@ public class GameTests
 		Assert.True(TS.Unlock(padlock));
 		Assert.True(key == null);
 		Assert.True(padlock.target.IsOpen());
+		Assert.False(EventSystem.Tap(padlock.gameObject));
 		// Marks stack in one slot with a badge, then fill the mark lock's slots.
 		var marks = TS.Room<GetableScript>(true).Where(g => g.name == "MarkStar0").ToArray();
 		Assert.Equal(3, marks.Length);
@@ -364,12 +366,18 @@ public class GameTests
 	public void Job14_Pause()
 	{
 		Play(7, 1);
+		var key = Thing("Key1").getable;
+		TS.Reach(key.gameObject);
 		TS.Tap("GameMenu(Clone)/Pause");
 		Assert.IsType<PauseViewController>(TS.Top());
 		Assert.True(TS.Find("GameMenu(Clone)").activeInHierarchy);
 		int t = G.GetTime();
 		Frame.Run(5);
 		Assert.Equal(t, G.GetTime());
+		// The pause screen lies over the room: a tap on the key under it takes nothing.
+		TS.Tap(key.gameObject);
+		TS.Tap(key.gameObject);
+		Assert.False(key.isGet);
 		TS.Tap("PauseMenu(Clone)/Resume");
 		Frame.Run(2);
 		Assert.True(G.GetTime() < t - 1);
@@ -388,7 +396,7 @@ public class GameTests
 	{
 		Play(7, 1);
 		var key = Thing("Key1").getable;
-		TS.Tap(key.gameObject);
+		TS.Reach(key.gameObject);
 		Assert.NotNull(FocusableScript.GetCurrent());
 		TS.Key(KeyCode.Escape);
 		Assert.Null(FocusableScript.GetCurrent());

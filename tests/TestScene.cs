@@ -82,6 +82,16 @@ public static class TS
 		}
 	}
 
+	// A tap as a finger gives it: while nothing takes it, back to the room view and turn right.
+	public static void Reach(GameObject go, float wait = 0.4f)
+	{
+		for (int turns = 0; !EventSystem.Tap(go) && turns < 8; turns++) {
+			Home();
+			Tap("GameMenu(Clone)/Right", 0.5f);
+		}
+		Frame.Run(wait);
+	}
+
 	// Taps go until done() holds; a tap that changes nothing is followed by one back.
 	public static bool TapUntil(GameObject go, Func<bool> done, int n = 8)
 	{
@@ -91,7 +101,7 @@ public static class TS
 				if (!go.activeInHierarchy) return done();
 			}
 			var focus = FocusableScript.GetCurrent();
-			Tap(go);
+			Reach(go);
 			if (!done() && focus == FocusableScript.GetCurrent() && G.IsBackEnable()) {
 				Tap("GameMenu(Clone)/Back");
 			}

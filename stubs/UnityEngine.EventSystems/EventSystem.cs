@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine.EventSystems), not the engine itself: EventSystem and the host's tap and drag dispatch.
 using System;
+using UnityEngine.UI;
 
 namespace UnityEngine.EventSystems
 {
@@ -30,7 +31,7 @@ namespace UnityEngine.EventSystems
 		// Returns false (doing nothing) when there is no enabled event system or go is not active.
 		public static bool Tap(GameObject go)
 		{
-			var ped = Press(go, out bool handled);
+			var ped = Press(ref go, out bool handled);
 			if (ped == null) return false;
 			return Release(ped, go) | handled;
 		}
@@ -40,7 +41,7 @@ namespace UnityEngine.EventSystems
 		// OnDrop up from go, OnEndDrag; no click after a drag that began.
 		public static bool Drag(GameObject go, Vector2 delta, int steps = 6)
 		{
-			var ped = Press(go, out bool handled);
+			var ped = Press(ref go, out bool handled);
 			if (ped == null) return false;
 			if (steps < 1) steps = 1;
 			var step = delta / steps;
@@ -74,11 +75,23 @@ namespace UnityEngine.EventSystems
 			return current != null && current.enabled;
 		}
 
-		static PointerEventData Press(GameObject go, out bool handled)
+		// The finger goes down on go's screen point. The topmost UI graphic there takes the press
+		// unless it is go or inside it; a room object takes it only where the camera's ray meets one
+		// of its colliders. go becomes what took the press; null when nothing did.
+		static PointerEventData Press(ref GameObject go, out bool handled)
 		{
 			handled = false;
 			if (!Live() || go == null || !go.activeInHierarchy || Blocked(go)) return null;
-			var pos = ScreenPoint(go, out Camera cam, out Vector3 world);
+			var pos = ScreenPoint(go, out Camera cam, out Vector3 world, out bool met);
+			if (pos.x < 0f || pos.y < 0f || pos.x > Screen.width || pos.y > Screen.height) return null;   // off the screen
+			var top = TopGraphic(pos);
+			if (top != null && !top.transform.IsChildOf(go.transform))
+			{
+				go = top.gameObject;
+				cam = RectTransformUtility.EventCameraOf(go);
+				RectTransformUtility.ScreenPointToWorldPointInRectangle(top.rectTransform, pos, cam, out world);
+			}
+			else if (!met) return null;
 			var hit = new RaycastResult { gameObject = go, worldPosition = world };
 			var ped = new PointerEventData(current)
 			{
@@ -124,9 +137,30 @@ namespace UnityEngine.EventSystems
 			return false;
 		}
 
+		// The last graphic in hierarchy order on a screen-space canvas that is enabled, a raycast target,
+		// not let through by a CanvasGroup and whose rect holds the screen point.
+		static Graphic TopGraphic(Vector2 pos)
+		{
+			Graphic top = null;
+			foreach (var root in Engine.Roots())
+			{
+				var canvas = root.GetComponent<Canvas>();
+				if (canvas == null || !canvas.isActiveAndEnabled || canvas.renderMode == RenderMode.WorldSpace) continue;
+				foreach (var g in root.GetComponentsInChildren<Graphic>())
+				{
+					if (!g.enabled || !g.raycastTarget || Blocked(g.gameObject)) continue;
+					var r = g.rectTransform.rect;
+					if (RectTransformUtility.ScreenPointToLocalPointInRectangle(g.rectTransform, pos, RectTransformUtility.EventCameraOf(g.gameObject), out Vector2 p)
+						&& p.x >= r.xMin && p.x <= r.xMax && p.y >= r.yMin && p.y <= r.yMax) top = g;
+				}
+			}
+			return top;
+		}
+
 		// The finger's point (the core's ScreenPositionOf) and the press camera. The hit point: a UI
-		// object's rect centre; for a 3D object the first hit on it along the camera's ray, else its position.
-		static Vector2 ScreenPoint(GameObject go, out Camera cam, out Vector3 world)
+		// object's rect centre; for a 3D object the first hit on it or under it along the camera's ray
+		// (met), else its position.
+		static Vector2 ScreenPoint(GameObject go, out Camera cam, out Vector3 world, out bool met)
 		{
 			var pos = RectTransformUtility.ScreenPositionOf(go);
 			cam = RectTransformUtility.EventCameraOf(go);
@@ -136,14 +170,17 @@ namespace UnityEngine.EventSystems
 				var corners = new Vector3[4];
 				rt.GetWorldCorners(corners);
 				world = (corners[0] + corners[2]) * 0.5f;
+				met = true;
 				return pos;
 			}
 			world = go.transform.position;
+			met = false;
 			if (cam != null)
 				foreach (var hit in Physics.RaycastAll(cam.ScreenPointToRay(pos)))
 					if (hit.collider.transform.IsChildOf(go.transform))
 					{
 						world = hit.point;
+						met = true;
 						break;
 					}
 			return pos;

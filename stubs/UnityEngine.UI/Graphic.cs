@@ -8,6 +8,7 @@ namespace UnityEngine.UI
 	public abstract class Graphic : UIBehaviour
 	{
 		public Color color = Color.white;
+		public bool raycastTarget = true;
 		[SerializeField] Material m_Material;
 
 		public virtual Material material

@@ -176,7 +176,7 @@ namespace UnityEngine
 			return Camera.main;
 		}
 		// Not Unity API (engine stand-in hook): screen point of a UI object (centre of its projected world
-		// corners) or of a 3D object (its first enabled BoxCollider's centre, else its position).
+		// corners) or of a 3D object (the centre of its first enabled BoxCollider on it or under it, else its position).
 		public static Vector2 ScreenPositionOf(GameObject go)
 		{
 			var cam = EventCameraOf(go);
@@ -190,8 +190,8 @@ namespace UnityEngine
 			}
 			if (cam == null) return Vector2.zero;
 			Vector3 p = go.transform.position;
-			foreach (var b in go.GetComponents<BoxCollider>())
-				if (b.enabled) { p = go.transform.TransformPoint(b.center); break; }
+			foreach (var b in go.GetComponentsInChildren<BoxCollider>())
+				if (b.enabled) { p = b.transform.TransformPoint(b.center); break; }
 			return cam.WorldToScreenPoint(p);
 		}
 	}
