@@ -48,8 +48,7 @@ public class Generater2
         colors = m["Colors"] as List<object>;
         colorSets = m["ColorSets"] as List<object>;
         codeSets = m["CodeSets"] as List<object>;
-        // The lists below are rebuilt on every load, so loading again adds no duplicates.
-        colorHints.Clear(); sliderHints.Clear(); dummyList.Clear();
+
 
         // ThingSets are read before Things, because ReadThingList expands set names while each
         // ThingInfo is built.

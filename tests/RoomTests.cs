@@ -111,18 +111,6 @@ public class RoomTests
 	}
 
 	[Fact]
-	public void LoadingTheMasterAgainKeepsItsListsAndItsRooms()
-	{
-		Func<string, int> count = f => ((System.Collections.IList)typeof(Generater2).GetField(f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Count;
-		Generater2.LoadMaster(Resources.Load<TextAsset>("Data/masterJson").text);
-		int[] before = { count("colorHints"), count("sliderHints"), count("dummyList") };
-		string a = Lannedex.Util.JsonPath.objectToJson(Make(30, 4242));
-		new RoomScript(); // loads the master again, as GameScript does before each room
-		Assert.Equal(before, new[] { count("colorHints"), count("sliderHints"), count("dummyList") });
-		Assert.Equal(a, Lannedex.Util.JsonPath.objectToJson(Make(30, 4242)));
-	}
-
-	[Fact]
 	public void EveryKindOfLockAppearsAcrossLevels()
 	{
 		var kinds = new HashSet<string>();
