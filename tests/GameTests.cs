@@ -198,6 +198,7 @@ public class GameTests
 		Assert.True(G.isItemFocus);
 		TS.Tap("TouchScreen");
 		Assert.Equal(4, G.hintItem);
+		Assert.True(gem.gameObject == null);
 		Assert.Equal("4", Text("GameMenu(Clone)/Hint/Num"));
 		var glass = Thing("Hourglass").getable;
 		Assert.True(TS.Take(glass));
@@ -526,19 +527,6 @@ public class GameTests
 		Assert.Equal(1, G.GetStarValue());
 		Frame.Run(120);
 		Assert.Equal((180f / 60 - 1) / 3, G.GetStarValue(), 1);
-	}
-
-	[Fact]
-	public void Rules_GemLeavesTheScene()
-	{
-		Play(7, 1);
-		var gem = Thing("Gem").getable;
-		var go = gem.gameObject;
-		Assert.True(TS.TapUntil(go, () => gem.isGet));
-		TS.Tap("TouchScreen", 1);
-		Assert.Equal(4, G.hintItem);
-		Assert.True(go == null);
-		Assert.Equal(0, G.hintPos.childCount);
 	}
 
 	[Fact]

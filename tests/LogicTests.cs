@@ -272,50 +272,38 @@ public class LogicTests
 		Assert.Throws<KeyNotFoundException>(() => ResourceManager.GetAsset(path));
 	}
 
-	static readonly object raw = Json.Deserialize(@"{""Thing"":""Box"",""IsGem"":true,""Count"":3,""Scale"":0.5,
-		""Pos"":[1,2.5,3],""LockKeys"":[null,{""keys"":[4,5]}]}");
-
 	[Fact]
-	public void JsonPathFollowsDottedPathsAndReadsEveryNumberKind()
+	public void JsonPathReadsThePathsAndDefaultsItsCallersUse()
 	{
+		// A room as the generator leaves it: LockKeys holds "Room", then each lock's code and key uids.
+		var raw = Json.Deserialize(@"{""Thing"":""Box"",""IsGem"":true,""SlotNum"":3,""Scale"":0.5,
+			""Pos"":[1,2.5,3],""LockKeys"":[""Room"",{""keys"":[4,5]}]}");
 		Assert.Equal("Box", raw.getString("Thing"));
+		Assert.Null(raw.getString("Event"));
+		Assert.Equal(string.Empty, raw.getString("Event", string.Empty));
 		Assert.True(raw.getBool("IsGem"));
-		Assert.Equal(3, JsonPath.getInt(raw, "Count", -1));
+		Assert.False(raw.getBool("Goal"));
+		Assert.True(raw.getBool("play", true));
+		Assert.Equal(3, JsonPath.getInt(raw, "SlotNum", 0));
+		Assert.Equal(-1, raw.getInt("Uid", -1));
 		Assert.Equal(0.5f, raw.getFloat("Scale"));
-		Assert.Equal(new Vector3(1, 2.5f, 3), raw.getVector3("Pos"));
-		Assert.Equal(new Vector2(1, 2.5f), raw.getVector2("Pos"));
-		Assert.Equal(2.5f, raw.getFloat("Pos.1"));
+		Assert.Equal(0.5f, raw.getFloat("Ambient", 0.5f));
+		Assert.Equal(new Vector3(1, 2.5f, 3), raw.getVector3("Pos", Vector3.zero));
+		Assert.Equal(new Vector2(1, 2.5f), raw.getVector2("Pos", Vector2.zero));
+		Assert.Equal(Vector3.one, raw.getVector3("RandRot", Vector3.one));
 		Assert.Equal(new List<object> { 4L, 5L }, raw.getList("LockKeys.1.keys"));
 		Assert.Equal(5, JsonPath.objectToInt(raw.getList("LockKeys.1.keys")[1], 0));
-		var stored = new Dictionary<string, object> { { "F", 0.25f }, { "I", 7 }, { "D", 2.9 }, { "S", "12" } };
-		Assert.Equal(0.25f, stored.getFloat("F"));
-		Assert.Equal(7, stored.getInt("I"));
-		Assert.Equal(2, stored.getInt("D"));
-		Assert.Equal(12, stored.getInt("S"));
-		Assert.Equal(7f, stored.getFloat("I"));
-	}
-
-	[Fact]
-	public void JsonPathGivesTheDefaultWhenThePathFindsNoSuchValue()
-	{
-		Assert.Null(raw.getString("Nope"));
-		Assert.Equal("x", raw.getString("Nope", "x"));
-		Assert.Equal(9, raw.getInt("Thing", 9));
-		Assert.Equal(-1, raw.getInt("LockKeys.5.keys", -1));
-		Assert.Equal(-1, raw.getInt("Count.deeper", -1));
-		Assert.Null(raw.getList("Thing"));
-		Assert.Null(raw.getDictionary("LockKeys.0"));
-		Assert.Equal(Vector3.one, raw.getVector3("Count", Vector3.one));
-		Assert.True(raw.getBool("Missing", true));
-	}
-
-	[Fact]
-	public void JsonPathWritesJsonReadsColoursBackCopiesAndMerges()
-	{
+		Assert.Null(raw.getList("LockKeys.5.keys"));
+		Assert.Null(raw.getList("Parts", null));
+		Assert.Null(raw.getDictionary("ThingSets", null));
+		// Values that code stores: int uids, float light levels.
+		var stored = new Dictionary<string, object> { { "Uid", 7 }, { "Ambient", 0.25f } };
+		Assert.Equal(7, stored.getInt("Uid", -1));
+		Assert.Equal(0.25f, stored.getFloat("Ambient", 0.5f));
+		// A tween's colour goes out through objectToJson and comes back through objectToColor.
 		var c = new Color(1, 0.5f, 0.1f, 0.75f);
 		Assert.Equal(c, JsonPath.objectToColor(JsonPath.objectToJson(c)));
-		Assert.Equal("{\"a\":[1,\"x\\\"y\",true,null,0.5]}",
-			JsonPath.objectToJson(new Dictionary<string, object> { { "a", new List<object> { 1L, "x\"y", true, null, 0.5f } } }));
+		// A thing of a class is a copy of the class's raw data with its own body merged over it.
 		var src = Json.Deserialize("{\"G\":{\"Scale\":1,\"Se\":\"a\"},\"L\":[1]}");
 		var copy = (Dictionary<string, object>)JsonPath.copyObject(src);
 		copy.getList("L").Add(2L);

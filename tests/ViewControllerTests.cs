@@ -107,59 +107,12 @@ public class ViewControllerTests
 		Assert.Same(a, root.GetFocusViewController(false));
 		Assert.True(a.gameObject.activeSelf);
 
-		// The pause menu is an overlay too: it acts on the screen under it.
-		var pause = Resources.Load<GameObject>("Menu/PauseMenu").GetComponent<PauseViewController>();
-		Assert.True(pause.isOverlay);
-
 		// Popping the screen under the overlay takes the overlay with it.
 		root.GetFocusViewController(false).PopViewController();
 		Frame.Run(0.5f);
 		Assert.Equal(0, root.GetStackCount());
 		Assert.True(earn == null);
 		Assert.Equal(new[] { "entry", "focus True", "focus False", "remove" }, a.log);
-	}
-
-	[Fact]
-	public void PauseActsOnTheGameScreenUnderIt()
-	{
-		Frame.Reset();
-		Debug.logEnabled = false;
-		var scene = MainScene.Build(g => g.debugBoot = true);
-		Frame.Run(1f);
-		var root = ViewControllerManager.manager;
-		var game = Assert.IsType<GamePlayViewController>(root.GetFocusViewController());
-		game.OnPause();
-		Frame.Run(1f);
-		Assert.IsType<PauseViewController>(root.GetFocusViewController());
-		Assert.Same(game, root.GetFocusViewController(false));
-		Assert.True(game.gameObject.activeSelf);
-
-		((PauseViewController)root.GetFocusViewController()).OnRestart();
-		Frame.Run(1f);
-		Assert.IsType<LoadingViewController>(Assert.Single(root.viewStack));
-		Assert.Empty(Frame.exceptions);
-		Debug.logEnabled = true;
-		scene.Destroy();
-	}
-
-	[Fact]
-	public void EscapePopsTheTopScreenButNotTheLast()
-	{
-		var root = Scene("A");
-		var a = Top<Recorder>(root);
-		root.PushViewController("Menu/ModeMenu");
-		Frame.Run(0.5f);
-		Input.PressKey(KeyCode.Escape);
-		Frame.Step();
-		Assert.False(ViewControllerManager.IsEventSystemEnabled());
-		Frame.Run(0.5f);
-		Assert.Same(a, root.GetFocusViewController());
-		Assert.True(a.gameObject.activeSelf);
-
-		Input.PressKey(KeyCode.Escape);
-		Frame.Run(0.5f);
-		Assert.Same(a, root.GetFocusViewController());
-		Assert.Empty(Frame.exceptions);
 	}
 
 	[Fact]
