@@ -74,7 +74,7 @@ namespace MiniJSON
 		{
 			if (obj == null) {
 				sb.Append("null");
-			} else if (obj is string || obj is char || obj is Enum) {
+			} else if (obj is string) {
 				sb.Append(JsonSerializer.Serialize(obj.ToString(), stringOptions));
 			} else if (obj is bool) {
 				sb.Append((bool)obj ? "true" : "false");
@@ -102,7 +102,7 @@ namespace MiniJSON
 					Write(sb, v);
 				}
 				sb.Append(']');
-			} else if (obj is float || obj is double || obj is decimal) {
+			} else if (obj is float || obj is double) {
 				sb.Append(Convert.ToDouble(obj).ToString("R", CultureInfo.InvariantCulture));
 			} else if (obj is IConvertible) {
 				sb.Append(Convert.ToString(obj, CultureInfo.InvariantCulture));

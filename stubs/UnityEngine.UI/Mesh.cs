@@ -75,8 +75,6 @@ namespace UnityEngine.UI
 
 	public abstract class BaseMeshEffect : UIBehaviour, IMeshModifier
 	{
-		protected Graphic graphic { get { return GetComponent<Graphic>(); } }
-
 		public abstract void ModifyMesh(VertexHelper vh);
 	}
 

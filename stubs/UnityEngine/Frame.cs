@@ -8,7 +8,6 @@ namespace UnityEngine
 	// Host-facing: runs the engine's frames.
 	public static class Frame
 	{
-		public static int frameCount { get { return Time.frameCount; } }
 		// Exceptions thrown by script messages (Unity logs them and goes on); cleared by Reset.
 		public static readonly List<Exception> exceptions = new List<Exception>();
 		// Extra statics to clear on Reset.
@@ -188,10 +187,6 @@ namespace UnityEngine
 		internal static void AddInvoke(MonoBehaviour mb, string name, float time)
 		{
 			s_Invokes.Add(new PendingInvoke { mb = mb, name = name, due = Time.time + Math.Max(0f, time) });
-		}
-		internal static void CancelInvoke(MonoBehaviour mb, string name)
-		{
-			s_Invokes.RemoveAll(p => p.mb == (object)mb && (name == null || p.name == name));
 		}
 		internal static void RunInvokes()
 		{

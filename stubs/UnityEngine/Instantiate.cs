@@ -10,14 +10,14 @@ namespace UnityEngine
 {
 	internal static class Cloner
 	{
-		internal static Object Instantiate(Object original, Transform parent, bool worldStays, Vector3? pos, Quaternion? rot)
+		internal static Object Instantiate(Object original, Transform parent, bool worldStays)
 		{
 			if ((object)original == null || original.m_Destroyed)
 				throw new ArgumentException("The Object you want to instantiate is null.");
 			var go = original as GameObject ?? (original as Component)?.m_GameObject;
 			if (go != null) {
 				var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
-				CloneHierarchy(go, parent, worldStays, pos, rot, map);
+				CloneHierarchy(go, parent, worldStays, map);
 				return (Object)map[original];
 			}
 			Object copy;
@@ -30,8 +30,7 @@ namespace UnityEngine
 			return copy;
 		}
 
-		static GameObject CloneHierarchy(GameObject src, Transform parent, bool worldStays, Vector3? pos, Quaternion? rot,
-			Dictionary<object, object> map)
+		static GameObject CloneHierarchy(GameObject src, Transform parent, bool worldStays, Dictionary<object, object> map)
 		{
 			GameObject clone;
 			Engine.s_Suspend++;
@@ -41,19 +40,13 @@ namespace UnityEngine
 				foreach (var kv in new List<KeyValuePair<object, object>>(map))
 					if (kv.Key is Component c) CopyFields(c, kv.Value, map, false, 0);
 				var t = clone.transform;
-				if (pos.HasValue) {
-					if (parent != null) t.SetParent(parent, false);
-					t.position = pos.Value;
-					t.rotation = rot.Value;
-				} else {
-					var st = src.transform;
-					if (st.m_Parent != null && (parent == null || worldStays)) {
-						t.rotation = st.rotation;
-						t.position = st.position;
-						t.localScale = st.lossyScale;
-					}
-					if (parent != null) t.SetParent(parent, worldStays);
+				var st = src.transform;
+				if (st.m_Parent != null && (parent == null || worldStays)) {
+					t.rotation = st.rotation;
+					t.position = st.position;
+					t.localScale = st.lossyScale;
 				}
+				if (parent != null) t.SetParent(parent, worldStays);
 			} finally {
 				Engine.s_Suspend--;
 			}

@@ -38,13 +38,10 @@ namespace UnityEngine
 		None = 0, Escape = 27, RightArrow = 275, LeftArrow = 276
 	}
 
-	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-
 	public struct Touch
 	{
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public TouchPhase phase { get; set; }
 	}
 
 	public static class Input
@@ -52,12 +49,11 @@ namespace UnityEngine
 		static readonly HashSet<KeyCode> s_Keys = new HashSet<KeyCode>();
 		static bool s_Mouse;
 		static Vector3 s_MousePos;
-		static Touch[] s_Touches = new Touch[0];
+		static readonly Touch[] s_Touches = new Touch[0];
 
 		public static bool touchSupported { get; set; }
 		public static bool multiTouchEnabled { get; set; }
 		public static bool GetKeyDown(KeyCode key) { return s_Keys.Contains(key); }
-		public static bool GetKey(KeyCode key) { return s_Keys.Contains(key); }
 		public static bool GetMouseButton(int button) { return button == 0 && s_Mouse; }
 		public static Vector3 mousePosition { get { return s_MousePos; } }
 		public static Touch[] touches { get { return (Touch[])s_Touches.Clone(); } }
@@ -67,15 +63,12 @@ namespace UnityEngine
 		public static void PressKey(KeyCode key) { s_Keys.Add(key); }
 		// Host-facing: mouse button 0 and pointer position.
 		public static void SetMouse(bool down, Vector2 pos) { s_Mouse = down; s_MousePos = pos; }
-		// Host-facing: the touches seen until changed.
-		public static void SetTouches(params Touch[] t) { s_Touches = t ?? new Touch[0]; }
 		internal static void EndFrame() { s_Keys.Clear(); }
 		internal static void Reset()
 		{
 			EndFrame();
 			s_Mouse = false;
 			s_MousePos = Vector3.zero;
-			s_Touches = new Touch[0];
 			touchSupported = multiTouchEnabled = false;
 		}
 	}
@@ -115,8 +108,6 @@ namespace UnityEngine
 	{
 		static System.Random s_Rng = new System.Random();
 		public static float value { get { return (float)s_Rng.NextDouble(); } }
-		public static int Range(int min, int max) { return max > min ? s_Rng.Next(min, max) : min; }
-		public static float Range(float min, float max) { return min + (max - min) * value; }
 	}
 
 	public static class PlayerPrefs
@@ -189,7 +180,6 @@ namespace UnityEngine
 
 	public class AudioSource : Behaviour
 	{
-		public AudioClip clip;
 		public float volume = 1f;
 		// Host-facing: names of the clips this source played; history holds those of every source.
 		[NonSerialized] public List<string> played = new List<string>();
@@ -200,16 +190,11 @@ namespace UnityEngine
 			played.Add(c.name);
 			history.Add(c.name);
 		}
-		public void Play() { Record(clip); }
-		public void Stop() { }
 		public void PlayOneShot(AudioClip c) { Record(c); }
 	}
 
-	public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3 }
-
 	public class Light : Behaviour
 	{
-		public LightType type = LightType.Point;
 		public float range = 10f;
 		public Color color = Color.white;
 		public float intensity = 1f;
@@ -217,16 +202,9 @@ namespace UnityEngine
 
 	public class Renderer : Component
 	{
-		[SerializeField] bool m_Enabled = true;
 		[SerializeField] Material[] m_Materials = new Material[0];
 		bool m_Instanced;
-		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
 		public Material[] sharedMaterials { get { return (Material[])m_Materials.Clone(); } set { m_Materials = value != null ? (Material[])value.Clone() : new Material[0]; m_Instanced = false; } }
-		public Material sharedMaterial
-		{
-			get { return m_Materials.Length > 0 ? m_Materials[0] : null; }
-			set { if (m_Materials.Length == 0) m_Materials = new Material[1]; m_Materials[0] = value; }
-		}
 		// As in Unity, the first use copies the shared materials for this renderer ("X (Instance)").
 		public Material[] materials
 		{
@@ -240,11 +218,6 @@ namespace UnityEngine
 				return (Material[])m_Materials.Clone();
 			}
 			set { m_Materials = value != null ? (Material[])value.Clone() : new Material[0]; m_Instanced = true; }
-		}
-		public Material material
-		{
-			get { var m = materials; return m.Length > 0 ? m[0] : null; }
-			set { var m = materials; if (m.Length == 0) m = new Material[1]; m[0] = value; materials = m; }
 		}
 	}
 

@@ -18,28 +18,14 @@ namespace UnityEngine
 	{
 		readonly Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
 		internal Material(string name) { m_Name = name; m_Colors["_Color"] = Color.white; }
-		public Material(Shader shader) : this(shader != null ? shader.name : "") { this.shader = shader; }
-		public Shader shader;
 		public Material(Material source)
 		{
 			m_Name = source.m_Name;
 			foreach (var kv in source.m_Colors) m_Colors[kv.Key] = kv.Value;
-			shader = source.shader;
 		}
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public void SetColor(string name, Color value) { m_Colors[name] = value; }
 		public Color GetColor(string name) { Color c; return m_Colors.TryGetValue(name, out c) ? c : Color.clear; }
-	}
-
-	public class Shader : Object
-	{
-		static readonly Dictionary<string, Shader> s_Shaders = new Dictionary<string, Shader>();
-		public static Shader Find(string name)
-		{
-			Shader s;
-			if (!s_Shaders.TryGetValue(name, out s)) s_Shaders[name] = s = new Shader { name = name };
-			return s;
-		}
 	}
 
 	public class Texture : Object
@@ -52,7 +38,6 @@ namespace UnityEngine
 	public class Texture2D : Texture
 	{
 		internal Texture2D() { }
-		public Texture2D(int width, int height) { m_Width = width; m_Height = height; }
 	}
 
 	public class Sprite : Object

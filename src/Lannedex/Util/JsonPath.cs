@@ -66,11 +66,6 @@ namespace Lannedex.Util
         d = Convert.ToDouble(v, CultureInfo.InvariantCulture);
         return true;
       }
-      var s = v as string;
-      if (s != null && double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out d))
-      {
-        return true;
-      }
       d = 0;
       return false;
     }
@@ -86,14 +81,6 @@ namespace Lannedex.Util
       {
         return (string)v;
       }
-      if (v is bool)
-      {
-        return (bool)v ? "true" : "false";
-      }
-      if (v is float || v is double)
-      {
-        return Convert.ToDouble(v).ToString("R", CultureInfo.InvariantCulture);
-      }
       return Convert.ToString(v, CultureInfo.InvariantCulture);
     }
 
@@ -108,26 +95,10 @@ namespace Lannedex.Util
       return ToDouble(Find(obj, path), out d) ? (float)d : def;
     }
 
-    /// <summary>
-    /// A bool, a number (non-zero is true) or the text "true"/"false".
-    /// </summary>
     public static bool getBool(this object obj, string path, bool def = false)
     {
       object v = Find(obj, path);
-      if (v is bool)
-      {
-        return (bool)v;
-      }
-      if (IsNumber(v))
-      {
-        return Convert.ToDouble(v, CultureInfo.InvariantCulture) != 0;
-      }
-      bool b;
-      if (v is string && bool.TryParse((string)v, out b))
-      {
-        return b;
-      }
-      return def;
+      return v is bool ? (bool)v : def;
     }
 
     public static List<object> getList(this object obj, string path, List<object> def = null)
@@ -185,7 +156,7 @@ namespace Lannedex.Util
     }
 
     /// <summary>
-    /// A number (a fraction is cut toward zero) or a numeric text as an int, else def.
+    /// A number (a fraction is cut toward zero) as an int, else def.
     /// </summary>
     public static int objectToInt(object obj, int def = 0)
     {
@@ -206,53 +177,16 @@ namespace Lannedex.Util
     }
 
     /// <summary>
-    /// Any value as JSON text: dictionaries, lists, strings, numbers, bools and null; a Color as
-    /// [r, g, b, a] and a Vector2/Vector3 as [x, y(, z)]; anything else as its quoted ToString().
+    /// Any value as JSON text by MiniJSON's Serialize; a Color as [r, g, b, a].
     /// </summary>
     public static string objectToJson(object obj)
-    {
-      return MiniJSON.Json.Serialize(ToPlain(obj));
-    }
-
-    /// <summary>
-    /// The value with every Color and Vector in it turned into a list of its numbers.
-    /// </summary>
-    static object ToPlain(object obj)
     {
       if (obj is Color)
       {
         var c = (Color)obj;
-        return new List<object> { c.r, c.g, c.b, c.a };
+        obj = new List<object> { c.r, c.g, c.b, c.a };
       }
-      if (obj is Vector2)
-      {
-        var v = (Vector2)obj;
-        return new List<object> { v.x, v.y };
-      }
-      if (obj is Vector3)
-      {
-        var v = (Vector3)obj;
-        return new List<object> { v.x, v.y, v.z };
-      }
-      if (obj is IDictionary)
-      {
-        var dic = new Dictionary<string, object>();
-        foreach (DictionaryEntry kv in (IDictionary)obj)
-        {
-          dic[kv.Key.ToString()] = ToPlain(kv.Value);
-        }
-        return dic;
-      }
-      if (obj is IEnumerable && !(obj is string))
-      {
-        var list = new List<object>();
-        foreach (object v in (IEnumerable)obj)
-        {
-          list.Add(ToPlain(v));
-        }
-        return list;
-      }
-      return obj;
+      return MiniJSON.Json.Serialize(obj);
     }
 
     /// <summary>
