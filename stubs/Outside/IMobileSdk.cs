@@ -31,7 +31,7 @@ public static class IMobileSdkAdsUnityPlugin
 	{
 	}
 
-	// The callback is kept and never called: no ad is received here.
+	// Does nothing: the callback is neither stored nor called, as no ad is received here.
 	public static void getNativeAdData(string sid, IMobileNativeAdParams param, System.Action<IMobileNativeAdObject[]> callback, bool isRetry)
 	{
 	}
