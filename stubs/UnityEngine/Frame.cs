@@ -23,7 +23,6 @@ namespace UnityEngine
 			Engine.SendAll("LateUpdate");
 			Engine.ProcessDestroy();
 			Input.EndFrame();
-			Time.frameCount++;
 		}
 
 		public static void Run(float seconds, float dt = 1f / 30f)

@@ -11,7 +11,6 @@ namespace UnityEngine
 		public static float deltaTime { get; private set; }
 		public static float time { get; private set; }
 		public static float unscaledDeltaTime { get; private set; }
-		public static int frameCount { get; internal set; }
 		internal static void Advance(float dt)
 		{
 			unscaledDeltaTime = deltaTime = dt;
@@ -20,7 +19,6 @@ namespace UnityEngine
 		internal static void Reset()
 		{
 			deltaTime = time = unscaledDeltaTime = 0f;
-			frameCount = 0;
 		}
 	}
 
