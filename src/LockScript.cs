@@ -205,9 +205,10 @@ public class LockScript : MonoBehaviour{
 				FocusableScript.Back();
 			}
 			target.GroupOpen(true);
-			// Colliders are switched off so the opened lock takes no more touches.
+			// Colliders are switched off so the opened lock takes no more touches; a thing that is
+			// its own lock (its target on its own object, such as the Safe) keeps them as they are.
 			foreach(Collider col in GetComponentsInChildren<Collider>(true)){
-				col.enabled = false;
+				col.enabled &= target.gameObject == gameObject;
 			}
 		}
 		enabled = false;
