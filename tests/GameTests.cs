@@ -256,6 +256,20 @@ public class GameTests
 		Assert.All(marks, m => Assert.StartsWith("_button", m.transform.parent.name));
 	}
 
+	// A thing that is its own lock keeps its colliders once open: the Safe opens again and gives its key.
+	[Fact]
+	public void Rules_SafeOpensAgain()
+	{
+		Play(35, 1);
+		var safe = TS.Room<LockScript>().First(l => l.name == "Safe");
+		Assert.True(TS.Unlock(safe));
+		Assert.True(TS.TapUntil(safe.gameObject, () => FocusableScript.GetCurrent() == safe.GetComponent<FocusableScript>()));
+		TS.Tap("GameMenu(Clone)/Back");
+		Assert.False(safe.target.IsOpen());
+		Assert.True(TS.Take(safe.GetComponentInChildren<GetableScript>(true)));
+		Assert.NotNull(TS.Carried("Key0"));
+	}
+
 	[Fact]
 	public void Job09_CodeLocks()
 	{
