@@ -70,19 +70,19 @@ public class GameTests
 	[Fact]
 	public void Job02_LevelSelect()
 	{
-		TS.Start(g => PlayerPrefs.SetString("Clear", "42"));
+		TS.Start(g => PlayerPrefs.SetString("Clear", "4211"));
 		TS.Tap("Mission");
 		Assert.Equal(100, Level(1).parent.childCount);
 		Assert.Equal("Gem3", Level(1).Find("Icon").GetComponent<Image>().sprite.name);
 		Assert.Equal("Gem1", Level(2).Find("Icon").GetComponent<Image>().sprite.name);
-		Assert.NotNull(Level(3).GetComponent<TweenScale>());
-		Assert.Equal(G.colorSet[2].color, Level(3).GetComponent<Image>().color);
-		Assert.False(Level(4).GetComponent<Button>().interactable);
-		TS.Tap(Level(4).gameObject);
+		Assert.NotNull(Level(5).GetComponent<TweenScale>());
+		Assert.Equal(G.colorSet[2].color, Level(5).GetComponent<Image>().color);
+		Assert.False(Level(6).GetComponent<Button>().interactable);
+		TS.Tap(Level(6).gameObject);
 		Assert.IsType<SelectViewController>(TS.Top());
-		TS.Tap(Level(3).gameObject);
+		TS.Tap(Level(5).gameObject);
 		Assert.IsType<LoadingViewController>(TS.Top());
-		Assert.Equal("LEVEL 3", Text("LoadingMenu(Clone)/Level"));
+		Assert.Equal("LEVEL 5", Text("LoadingMenu(Clone)/Level"));
 		// The mode screen: Play starts a room with no level, Mission opens the level select.
 		TS.Key(KeyCode.Escape);
 		TS.Top().PushViewController("Menu/ModeMenu");
