@@ -55,7 +55,7 @@ public class IMobileNativeAdWrap
 	}
 	public static void AdStop(){
 		if(isInit){
-			IMobileSdkAdsUnityPlugin.start(sid);
+			IMobileSdkAdsUnityPlugin.stop(sid);
 		}
 	}
 }

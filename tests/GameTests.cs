@@ -105,6 +105,7 @@ public class GameTests
 		var start = TS.Find("LoadingMenu(Clone)/Start").GetComponent<Button>();
 		Assert.Equal("LEVEL 1", Text("LoadingMenu(Clone)/Level"));
 		Assert.False(start.interactable);
+		Assert.True(IMobileSdkAdsUnityPlugin.isRunning);
 		var seen = new List<float>();
 		for (int i = 0; i < 300 && !start.interactable; i++) {
 			Frame.Step();
@@ -122,6 +123,7 @@ public class GameTests
 		TS.Key(KeyCode.Escape, 1);
 		Assert.IsType<SelectViewController>(TS.Top());
 		Assert.Equal(1, G.UpdateRoomAsync());
+		Assert.False(IMobileSdkAdsUnityPlugin.isRunning); // the ad SDK stops with the screen
 	}
 
 	[Fact]

@@ -1,4 +1,4 @@
-// Stand-in for the i-mobile native ad SDK, not the SDK: it registers and starts, and no ad ever arrives.
+// Stand-in for the i-mobile native ad SDK, not the SDK: it registers, starts and stops, and no ad ever arrives.
 using UnityEngine;
 
 public class IMobileNativeAdParams
@@ -27,8 +27,17 @@ public static class IMobileSdkAdsUnityPlugin
 	{
 	}
 
+	// Whether the SDK runs: start sets it, stop clears it.
+	public static bool isRunning;
+
 	public static void start(string sid)
 	{
+		isRunning = true;
+	}
+
+	public static void stop(string sid)
+	{
+		isRunning = false;
 	}
 
 	// Does nothing: the callback is neither stored nor called, as no ad is received here.
