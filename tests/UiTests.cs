@@ -170,6 +170,9 @@ public class UiTests
 		var deep = Ui("Deep", canvas.transform);
 		deep.localPosition = new Vector3(0, 0, 500);
 		var adj = deep.gameObject.AddComponent<RectTransformDepthAdjuster>();
+		// Under an overlay canvas, which has no camera, it leaves the scale alone.
+		var overlay = Ui("Flat", new GameObject("Overlay", typeof(RectTransform)).AddComponent<Canvas>().transform);
+		var flat = overlay.gameObject.AddComponent<RectTransformDepthAdjuster>();
 		var parent = new GameObject("P").transform;
 		parent.localScale = new Vector3(2, 4, 0.5f);
 		var child = new GameObject("C").transform;
@@ -183,6 +186,8 @@ public class UiTests
 		Assert.Equal(100f, cam.WorldToScreenPoint(c[2]).x - cam.WorldToScreenPoint(c[0]).x, 1);
 		Assert.True(deep.localScale.x > 1.4f);
 		Assert.False(adj.enabled);
+		Assert.False(flat.enabled);
+		Assert.Equal(Vector3.one, overlay.localScale);
 		Near(new Vector3(3, 3, 3), child.lossyScale);
 
 		FocusableScript.Clear();

@@ -11,7 +11,7 @@ namespace Lannedex.UI
 			var canvas = GetComponentInParent<Canvas>();
 			// Only perspective cameras are handled. Scale grows with distance so the element keeps
 			// its apparent size.
-			if (canvas != null && !canvas.worldCamera.orthographic)
+			if (canvas != null && canvas.worldCamera != null && !canvas.worldCamera.orthographic)
 			{
 				var defaultDistance = canvas.planeDistance;
 				// With planeDistance 100, canvas z scale 1 and local z 50, the factor is 150 / 100
