@@ -34,6 +34,18 @@ public class LogicTests
 		tw.GotoAndPlay(0);
 		Frame.Run(1f);
 		Assert.Equal(2, finished);
+		// A reset tween under a turned parent brings the child back to its own start pose.
+		var turned = new GameObject("Turned").transform;
+		turned.localRotation = Quaternion.Euler(0, 90, 0);
+		var child = new GameObject("Child").transform;
+		child.SetParent(turned, false);
+		child.localRotation = Quaternion.Euler(30, 0, 0);
+		var reset = child.gameObject.AddComponent<TweenReset>();
+		reset.target = TweenReset.Target.rotation;
+		reset.duration = 0.2f;
+		child.localRotation = Quaternion.Euler(0, 0, 45);
+		Frame.Run(0.5f);
+		Assert.True((Quaternion.Euler(30, 0, 0) * Vector3.forward - child.localRotation * Vector3.forward).magnitude < 0.01f);
 		Assert.Empty(Frame.exceptions);
 	}
 

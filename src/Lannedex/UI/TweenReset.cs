@@ -37,19 +37,19 @@ public class TweenReset : Tween
 	Param to = new Param();
 
 	/// <summary>
-	/// Position is 2D anchored position for RectTransforms, dropping z; rotation is read in world
-	/// space but written back as local rotation.
+	/// Position is 2D anchored position for RectTransforms, dropping z; rotation is local, as it is
+	/// written back.
 	/// </summary>
 	void ScanParam(ref Param pm)
 	{
 		if (rtrans != null) {
 			pm.position = rtrans.anchoredPosition;
 			pm.scale = rtrans.localScale;
-			pm.rotation = rtrans.rotation;
+			pm.rotation = rtrans.localRotation;
 		} else {
 			pm.position = transform.localPosition;
 			pm.scale = transform.localScale;
-			pm.rotation = transform.rotation;
+			pm.rotation = transform.localRotation;
 		}
 	}
 
