@@ -1122,10 +1122,11 @@ public class Generater2
                 if (!CheckUnnecessary(obj))
                 {
                     Log("Remove Unnecessary Thing : " + obj["Thing"].ToString());
-                    // Only the link from the parent is removed. Slots under the object stay in
-                    // EntryStack.
+                    // The link from the parent is removed, and the slots of the object and of
+                    // everything under it leave EntryStack.
                     Dictionary<string, object> parent = RoomStack[obj];
                     (parent["Entrys"] as List<object>).Remove(obj);
+                    RemoveEntryAndPartsStack(obj);
                     RoomStack.Remove(obj);
                 }
                 else

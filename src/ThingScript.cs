@@ -105,7 +105,7 @@ public class ThingScript : MonoBehaviour, IPointerClickHandler, IPointerDownHand
 			{
 				return;
 			}
-			if (getable != null && !getable.DoGet(false))
+			if (getable != null && getable.DoGet(false))
 			{
 				return;
 			}

@@ -96,8 +96,8 @@ namespace Lannedex.UI
 			pointingNtrgBit = ~pointing & pointingBit;
 			pointingBit = pointing;
 
-			// Particles are emitted only on frames where some pointer was just pressed.
-			if (pointingTrgBit != 0) {
+			// Particles are emitted while some pointer is down or was just released.
+			if ((pointingBit | pointingNtrgBit) != 0) {
 				emission -= Time.deltaTime;
 				if (emission <= 0) {
 					emission += emissionSpan;

@@ -102,6 +102,7 @@ public class TweenSerializer
 			// Enum.Parse throws on an unknown name instead of keeping the default.
 			tween.easing = (Tween.Easing)Enum.Parse(typeof(Tween.Easing), dic["easing"].ToString());
 			tween.style = (Tween.Style)Enum.Parse(typeof(Tween.Style), dic["style"].ToString());
+			tween.label = JsonPath.getString(dic, "label", string.Empty);
 			tween.startDelay = JsonPath.getFloat(dic, "startDelay", 0.0f);
 			// Defaults differ from TweenDeserialize: duration 0 and play false.
 			tween.duration = JsonPath.getFloat(dic, "duration", 0.0f);
@@ -179,7 +180,7 @@ public class TweenSerializer
 			Debug.LogError("Unsupported : " + tween.ToString());
 		}
 
-		// Label is written only when set, though ImportTweenFromJson does not read it.
+		// Label is written only when set; ImportTweenFromJson reads it back.
 		if (!string.IsNullOrEmpty(tween.label)) {
 			json["label"] = tween.label;
 		}
