@@ -199,7 +199,7 @@ public class FocusableScript : MonoBehaviour {
                 // Converts the yaw around the room origin to one of eight 45-degree sectors; +180
                 // shifts the range to 0..360 and +22.5 centres each sector, e.g. atan2 giving 90
                 // degrees yields (90+180+22.5)/45 = 6.
-                crntDir = (int)(57.29578f * wx + 180f + 22.5f)/45;
+                crntDir = (int)(Mathf.Rad2Deg * wx + 180f + 22.5f)/45;
                 DispCplliderObjects();
                 SetCrntFocus(null);
             }
@@ -211,7 +211,7 @@ public class FocusableScript : MonoBehaviour {
     public static void PanTarget(Transform objtrns) {
         crntCollider = false;
         float wx = Mathf.Atan2(objtrns.position.x, objtrns.position.z);
-        crntDir = (int)(57.29578f * wx + 180f + 22.5f) / 45;
+        crntDir = (int)(Mathf.Rad2Deg * wx + 180f + 22.5f) / 45;
         DispCplliderObjects();
         SetCrntFocus(null);
 	}

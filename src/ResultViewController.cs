@@ -35,7 +35,7 @@ public class ResultViewController : TweenViewController {
 			
 			// From level 100 the next button is replaced by the star image and OnNext opens the
 			// app page instead.
-			if( GameScript.Instance.gameLevel >= 100 ) {
+			if( GameScript.Instance.gameLevel >= GameScript.LEVEL_MAX ) {
 				nextImage.SetActive( false );
 				starImage.SetActive( true );
 			}
@@ -97,7 +97,7 @@ public class ResultViewController : TweenViewController {
 		if( !Lannedex.UI.ViewControllerManager.IsEventSystemEnabled( ) ) return;
 		
 		AudioScript.Play( "Click" );
-		if( GameScript.Instance.gameLevel >= 100 ) {
+		if( GameScript.Instance.gameLevel >= GameScript.LEVEL_MAX ) {
 			Application.OpenURL( Config.appUrl );
 		}
 		else {

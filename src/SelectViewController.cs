@@ -31,7 +31,7 @@ public class SelectViewController : TweenViewController
 			
 			// Fixed grid of 100 levels, 5 per row. Height covers 20 rows plus 0.75 of a box, e.g.
 			// a 500-wide content gives 100-pixel boxes and 2075 height.
-			var num = 100;
+			var num = GameScript.LEVEL_MAX;
 			var colmn = 5;
 			var icon_ratio = 0.75f;
 			var box_w = (int)(content.rect.width/colmn);
