@@ -509,7 +509,7 @@ public class GameScript : MonoBehaviour {
                 count++;
             }
             if (count > 0) {
-                ht.TargetOffset = offsets / (float)count;
+                ht.TargetOffset = offsets / count;
             } else {
                 var fable = ht.TargetObject.GetComponent<FocusableScript>();
                 if (fable != null) {

@@ -605,7 +605,7 @@ public class Generater2
                         }
                         else if (entry.ContainsKey("Thing"))
                         {
-                            et.things = new List<string>(); ;
+                            et.things = new List<string>();
                             et.things.Add(entry["Thing"].ToString());
                         }
 
@@ -1791,7 +1791,7 @@ public class Generater2
 
                     if (count == minval)
                     {
-                        selected.Add(new KeyValuePair<int, int>((int)j, (int)k));
+                        selected.Add(new KeyValuePair<int, int>(j, k));
                     }
                 }
             }

@@ -15,7 +15,7 @@ public class GeneraterMath {
 		string a = MakeRandomCode (random, digits);
 		// Because b never exceeds level, a level of 0.5 or lower always gives the plain code, and
 		// higher levels open the riddle branches.
-		double b = random.Range(0d,(double)level);
+		double b = random.Range(0d,level);
 		if (b > 0.5) {
 			int aNum = int.Parse (a);
 			if (b < 0.75) {

@@ -180,7 +180,7 @@ public class RoomScript
 			}else{
 				var prefabres = Resources.Load("Prefabs/"+shape) as GameObject;
 				if(prefabres!=null){
-					obj = (GameObject)GameObject.Instantiate(prefabres);
+					obj = GameObject.Instantiate(prefabres);
 				}else{
 					Debug.LogError("Not found thing : "+ shape + ":" + thingname);
 					return null;

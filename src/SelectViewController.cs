@@ -39,7 +39,7 @@ public class SelectViewController : TweenViewController
 			content.sizeDelta = new Vector2(0, box_h);
 			for (var i=0; i<num; i++) {
 				var level = i + 1;
-				var block = (GameObject)GameObject.Instantiate (buttonPrefab);
+				var block = GameObject.Instantiate (buttonPrefab);
 				block.name = level.ToString ();
 				block.transform.SetParent (content, false);
 				block.transform.GetComponent<RectTransform>().anchoredPosition = new Vector2 (

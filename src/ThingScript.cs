@@ -69,7 +69,7 @@ public class ThingScript : MonoBehaviour, IPointerClickHandler, IPointerDownHand
 
 	public FocusableScript GetRootFocusable()
 	{
-		var res = (FocusableScript)null;
+		FocusableScript res = null;
 		// Keeps overwriting, so the result is the outermost FocusableScript up the hierarchy.
 		for(var obj = transform; obj!=null; obj = obj.transform.parent)
 		{

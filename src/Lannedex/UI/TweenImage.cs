@@ -20,7 +20,7 @@ public class TweenImage : Tween
 	protected override void OnSetValue(float par)
 	{
 		if (image != null && frames != null && frames.Length > 0) {
-			int idx = (int)((float)par * frames.Length);
+			int idx = (int)(par * frames.Length);
 
 			// Clamping also covers easings that overshoot below 0 or above 1.
 			if (idx < 0) {

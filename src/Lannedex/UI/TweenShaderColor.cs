@@ -33,7 +33,7 @@ namespace Lannedex.UI
         {
           // Each Graphic gets its own copy of its material, so changing the colour leaves the
           // shared material of other objects unchanged.
-          var m = (Material)GameObject.Instantiate(g.material);
+          var m = GameObject.Instantiate(g.material);
           childGraps.Add(m);
           g.material = m;
         }
@@ -43,7 +43,7 @@ namespace Lannedex.UI
         // 自オブジェクトだけ
         foreach (var g in GetComponents<Graphic>())
         {
-          var m = (Material)UnityEngine.Object.Instantiate(g.material);
+          var m = UnityEngine.Object.Instantiate(g.material);
           childGraps.Add(m);
           g.material = m;
         }
