@@ -145,7 +145,7 @@ public class GameScript : MonoBehaviour {
         RoomScript rs = new RoomScript ();
         // Room generation is spread over frames; the room is only built once progress reaches 1,
         // and the caller sees every progress value.
-        foreach (float lv in Generater2.MakeRoomDictionaryAsunc(gameLevel,genRoomSeed)) {
+        foreach (float lv in Generater2.MakeRoomDictionaryAsync(gameLevel,genRoomSeed)) {
             if (lv >= 1) {
                 KeyLockStandby( rs.CreateRoom (Generater2.roomdic));
             }

@@ -113,7 +113,7 @@ public class Generater2
     /// <summary>
     /// 10000 means no wall was found. An empty or missing wall Entrys returns 0 at once.
     /// </summary>
-    static int GetMinimamWallEntrys()
+    static int GetMinimumWallEntrys()
     {
         int minLen = 10000;
         foreach (object p in Lannedex.Util.JsonPath.getList(roomdic, "Parts", null))
@@ -185,7 +185,7 @@ public class Generater2
                 }
 
                 yield return (count + 0.5f) / total;
-                // Only the last level passes isPrimaryKye false, so the final key can sit
+                // Only the last level passes isPrimaryKey false, so the final key can sit
                 // anywhere.
                 List<object> keylist = ctx.MakeKeyList(lockobj, j + 1 < goals[i].level, j);
                 if (keylist == null || keylist.Count == 0)
@@ -207,7 +207,7 @@ public class Generater2
         
     }
 
-    public static IEnumerable<float> MakeRoomDictionaryAsunc(int level, int seed = -1)
+    public static IEnumerable<float> MakeRoomDictionaryAsync(int level, int seed = -1)
     {
         // This retries forever. Each attempt after a failure uses the previous seed plus one, so
         // results stay reproducible.
@@ -245,7 +245,7 @@ public class Generater2
                     ctx.RemoveUnnecessaryThings();
                     // A wall left with no free entry gets more dummy objects until every wall has
                     // one.
-                    while(GetMinimamWallEntrys() == 0)
+                    while(GetMinimumWallEntrys() == 0)
                     {
                         yield return 0.99f;
                         ctx.MakeDummyObjects(1);
@@ -291,7 +291,7 @@ public class Generater2
 
     public static Dictionary<string, object> MakeRoomDictionary(int level, int seed = -1)
     {
-        foreach (float p in MakeRoomDictionaryAsunc(level, seed))
+        foreach (float p in MakeRoomDictionaryAsync(level, seed))
         {
             // The first progress value of 1 means a finished room. An exhausted sequence returns
             // null.
@@ -420,7 +420,7 @@ public class Generater2
             public Dictionary<string, object> raw;
             public Vector3 position;
             public Vector3 rotation;
-            public string opend;
+            public string opened;
             public Openable(Dictionary<string, object> dic)
             {
                 raw = dic;
@@ -428,7 +428,7 @@ public class Generater2
                 {
                     position = ReadVector3(dic, "Pos");
                     rotation = ReadVector3(dic, "Rot");
-                    opend = Lannedex.Util.JsonPath.getString(dic, "Opened", string.Empty);
+                    opened = Lannedex.Util.JsonPath.getString(dic, "Opened", string.Empty);
                 }
             }
         }
@@ -802,14 +802,14 @@ public class Generater2
 
                     // This makes spaces.Count random tries, each at a random free cell, and stops
                     // at the first fit. A fit can be missed even when free room exists.
-                    for (int z = 0; z < spaces.Count; z++)
+                    for (int i = 0; i < spaces.Count; i++)
                     {
-                        int em1 = ctx.random.Range(0, spaces.Count);
-                        int pos = spaces[em1];
+                        int spaceIndex = ctx.random.Range(0, spaces.Count);
+                        int pos = spaces[spaceIndex];
 
                         int x = pos % xn;
                         int y = pos / xn % yn;
-                        int z1 = pos / (xn * yn);
+                        int z = pos / (xn * yn);
 
                         // limitFlag packs three placement rules as decimal digits: hundreds for x,
                         // tens for y, units for z. 777 and 0 skip clamping, and ThingInfo turns 0
@@ -819,7 +819,7 @@ public class Generater2
                             //配置ブロック数限定
                             x = limitPos(info.limitFlag / 100 % 10, x, xn - en);
                             y = limitPos(info.limitFlag / 10 % 10, y, yn - em);
-                            z1 = limitPos(info.limitFlag % 10, z1, zn - ek);
+                            z = limitPos(info.limitFlag % 10, z, zn - ek);
                         }
 
                         //配置できるサイズ
@@ -833,7 +833,7 @@ public class Generater2
                                 {
                                     for (int ex = 0; ok && ex < en; ex++)
                                     {
-                                        int address = x + ex + (y + ey) * xn + (z1 + ez) * (xn * yn);
+                                        int address = x + ex + (y + ey) * xn + (z + ez) * (xn * yn);
                                         // spaces holds only free cells that lie inside the
                                         // padding, so a missing address means the cell is taken or
                                         // padded.
@@ -856,7 +856,7 @@ public class Generater2
                                 // For example a step of 0.5, x 2 and en 2 give 1.5 from the left
                                 // edge.
                                 pos1 -= new Vector3(entry.size.x / 2, 0, 0);
-                                pos1 += new Vector3((x + en * 0.5f) * entry.step.x, y * entry.step.y, z1 * entry.step.z);
+                                pos1 += new Vector3((x + en * 0.5f) * entry.step.x, y * entry.step.y, z * entry.step.z);
 
                                 // A zero vector is not written, so the thing keeps no Pos key.
                                 // Readers fall back to the zero default.
@@ -871,7 +871,7 @@ public class Generater2
                                     {
                                         for (int ex = 0; ex < en; ex++)
                                         {
-                                            int address = x + ex + (y + ey) * xn + (z1 + ez) * (xn * yn);
+                                            int address = x + ex + (y + ey) * xn + (z + ez) * (xn * yn);
                                             // This frees the whole footprint so later inserts
                                             // cannot overlap it.
                                             spaces.Remove(address);
@@ -946,7 +946,7 @@ public class Generater2
         public List<string> CodeSet;
         public string DummyPictCode = null;
         public Dictionary<string, object> ColorSet;
-        public int ValiableCharCount;
+        public int VariableCharCount;
         public int uidCount;
         public int iidCount;
         public IRandomizer random;
@@ -972,7 +972,7 @@ public class Generater2
             {
                 ColorCount[pr.Key] = 0;
             }
-            ValiableCharCount = 0;
+            VariableCharCount = 0;
             uidCount = 0;
             iidCount = 0;
 
@@ -1033,7 +1033,7 @@ public class Generater2
             return uid;
         }
 
-        public List<EntrySlot> FindEntrySlot(string thingname, bool isPrimaryKye)
+        public List<EntrySlot> FindEntrySlot(string thingname, bool isPrimaryKey)
         {
             List<EntrySlot> res = new List<EntrySlot>();
             foreach (KeyValuePair<Dictionary<string, object>, List<EntrySlot>> pr in EntryStack)
@@ -1042,7 +1042,7 @@ public class Generater2
                 {
                     if (sl.IsSupported(thingname))
                     {
-                        if (!isPrimaryKye || sl.info.IsLockable() || ((sl.info.recursiveLockable) && GetLockableInParent(sl.raw)!= null))
+                        if (!isPrimaryKey || sl.info.IsLockable() || ((sl.info.recursiveLockable) && GetLockableInParent(sl.raw)!= null))
                         {
                             res.Add(sl);
                         }
@@ -1230,12 +1230,12 @@ public class Generater2
             return list;
         }
 
-        private Dictionary<string, object> MakeEntryFromEntrySlotWithObject(string thingname, bool isPrimaryKye, Dictionary<string, object> entryOwnObject)
+        private Dictionary<string, object> MakeEntryFromEntrySlotWithObject(string thingname, bool isPrimaryKey, Dictionary<string, object> entryOwnObject)
         {
             List<EntrySlot> s;
             if (EntryStack.TryGetValue(entryOwnObject, out s) && s != null && s.Count > 0 && IsThingCountReady(thingname))
             {
-                return makeEntryFromEntryList(thingname, isPrimaryKye, s);
+                return makeEntryFromEntryList(thingname, isPrimaryKey, s);
             }
 
             if (!EntryStack.TryGetValue(entryOwnObject, out s))
@@ -1254,13 +1254,13 @@ public class Generater2
         }
 
 
-        private Dictionary<string, object> MakeEntryFromEntrySlot(string thingname, bool isPrimaryKye)
+        private Dictionary<string, object> MakeEntryFromEntrySlot(string thingname, bool isPrimaryKey)
         {
-            List<EntrySlot> s = FindEntrySlot(thingname, isPrimaryKye);
+            List<EntrySlot> s = FindEntrySlot(thingname, isPrimaryKey);
             
             if (s != null && s.Count > 0 && IsThingCountReady(thingname))
             {
-                return makeEntryFromEntryList(thingname, isPrimaryKye, s);
+                return makeEntryFromEntryList(thingname, isPrimaryKey, s);
             }
 
             if (s == null || s.Count == 0)
@@ -1273,7 +1273,7 @@ public class Generater2
             return null;
         }
 
-        private Dictionary<string, object> makeEntryFromEntryList(string thingname, bool isPrimaryKye, List<EntrySlot> le)
+        private Dictionary<string, object> makeEntryFromEntryList(string thingname, bool isPrimaryKey, List<EntrySlot> le)
         {
             int p = random.Range(0, le.Count);
             for (int j = 0; j < le.Count; j++)
@@ -1284,7 +1284,7 @@ public class Generater2
                     Dictionary<string, object> e = sl.InsertEntry(thingname);
                     if (e != null)
                     {
-                        Log(thingname + " を " + sl.info.name + " の Entry として生成成功 " + (isPrimaryKye ? "[PrimaryKye]" : string.Empty));
+                        Log(thingname + " を " + sl.info.name + " の Entry として生成成功 " + (isPrimaryKey ? "[PrimaryKye]" : string.Empty));
                         return e;
                     }
                     else
@@ -1316,7 +1316,7 @@ public class Generater2
         }
 
         //各桁で同じ数値は、選ばない。ゼロ開始も除外する
-        private string MakeRandomCode(int digits, int codeMax, bool accecpContinuity)
+        private string MakeRandomCode(int digits, int codeMax, bool acceptContinuity)
         {
             int res = 0;
             string resstr = string.Empty;
@@ -1330,7 +1330,7 @@ public class Generater2
                 int p = random.Range(0, codeMax - 1);
                 // The first digit is never 0: a draw of 0 in position 0 is raised to 1.
                 if (i == 0 && p == 0) p++;
-                if (!accecpContinuity && i > 0 && prev == p)
+                if (!acceptContinuity && i > 0 && prev == p)
                 {
                     // When repeats are not accepted, a digit equal to the previous one is stepped
                     // up by one modulo codeMax. The result stays in 0..codeMax-1 and differs from
@@ -1384,12 +1384,12 @@ public class Generater2
         }
 
 
-        private Dictionary<string, object> MakeKeyThing(string thing, bool isPrimaryKye, int level)
+        private Dictionary<string, object> MakeKeyThing(string thing, bool isPrimaryKey, int level)
         {
             // Placing a primary key hides it behind the nearest lockable ancestor. That ancestor's
             // free slots are then retired so nothing else is put into it.
-            Dictionary<string, object> res = MakeReverseEntry(thing, isPrimaryKye, 0);
-            if (res != null && isPrimaryKye)
+            Dictionary<string, object> res = MakeReverseEntry(thing, isPrimaryKey, 0);
+            if (res != null && isPrimaryKey)
             {
                 Dictionary<string, object> lkbl = GetLockableInParent(res);
                 if (lkbl != null)
@@ -1436,18 +1436,18 @@ public class Generater2
 
 
 
-        //lockaobj=ターゲットのLockObject
+        //lockobj=ターゲットのLockObject
         //targetはLockの中に最低一つは入っている。
         //残りは同じLockの中に入っているか別のLockの中いずれかに入っている
-        public List<object> MakeKeyList(Dictionary<string, object> lockaobj, bool isPrimaryKye, int level)
+        public List<object> MakeKeyList(Dictionary<string, object> lockobj, bool isPrimaryKey, int level)
         {
             List<object> keys = new List<object>();
 
-            if (lockaobj != null)
+            if (lockobj != null)
             {
                 Dictionary<string, object> obj = null;
 
-                ThingInfo info = Generater2.things[lockaobj["Thing"].ToString()];
+                ThingInfo info = Generater2.things[lockobj["Thing"].ToString()];
 
                 string minkey = getMinUsedKey(info.unlocks);
 
@@ -1463,10 +1463,10 @@ public class Generater2
                     {
                         // Variable names cycle A..Z across the whole room, so the 27th becomes A
                         // again.
-                        return ((char)((int)'A' + (ValiableCharCount++) % ('Z' - 'A' + 1))).ToString();
+                        return ((char)((int)'A' + (VariableCharCount++) % ('Z' - 'A' + 1))).ToString();
                     });
 
-                    obj = MakeKeyThing("String", isPrimaryKye, level);
+                    obj = MakeKeyThing("String", isPrimaryKey, level);
                     if (obj != null)
                     {
                         obj["String"] = keystr[1];
@@ -1487,8 +1487,8 @@ public class Generater2
                             }
                         }
 
-                        lockaobj["CodeType"] = minkey;
-                        lockaobj["UnlockCode"] = keystr[0];
+                        lockobj["CodeType"] = minkey;
+                        lockobj["UnlockCode"] = keystr[0];
                     }
 
                 }
@@ -1500,16 +1500,16 @@ public class Generater2
                     // order because the Context constructor builds one entry per code set.
                     int setno = random.Range(0, codeSets.Count);
                     string codestr = CodeSet[setno];
-                    string unlockcodestr = MakeRandomCode(digits, codestr.Length, false); // digits, accecpmContinuity
+                    string unlockcodestr = MakeRandomCode(digits, codestr.Length, false); // digits, acceptContinuity
                     string fontstr = Lannedex.Util.JsonPath.getString(codeSets[setno], "font", string.Empty);
 
                     if(fontstr == "Pict")
                     {
-                        obj = MakeKeyThing("Picture", isPrimaryKye, level);
+                        obj = MakeKeyThing("Picture", isPrimaryKey, level);
                     }
                     else
                     {
-                        obj = MakeKeyThing("String", isPrimaryKye, level);
+                        obj = MakeKeyThing("String", isPrimaryKey, level);
                     }
 
                     if (obj != null)
@@ -1526,12 +1526,12 @@ public class Generater2
 
                         obj["String"] = strcode;
 
-                        lockaobj["CodeType"] = minkey;
-                        lockaobj["UnlockCode"] = strcode;
-                        lockaobj["CodeSet"] = codestr;
+                        lockobj["CodeType"] = minkey;
+                        lockobj["UnlockCode"] = strcode;
+                        lockobj["CodeSet"] = codestr;
                         if (!string.IsNullOrEmpty(fontstr))
                         {
-                            lockaobj["Font"] = fontstr;
+                            lockobj["Font"] = fontstr;
                             obj["Font"] = fontstr;
                         }
 
@@ -1549,8 +1549,8 @@ public class Generater2
 
                     string codestr = MakeRandomSlider(digits);
 
-                    lockaobj["CodeType"] = minkey;
-                    lockaobj["UnlockCode"] = codestr;
+                    lockobj["CodeType"] = minkey;
+                    lockobj["UnlockCode"] = codestr;
 
                     // Hint things are tried in rotation from a random start. The first one whose
                     // hint count equals the slot count and that can be placed wins.
@@ -1561,7 +1561,7 @@ public class Generater2
                         ThingInfo key = Generater2.things[sliderHints[j]];
                         if (key.sliderHints == digits)
                         {
-                            obj = MakeKeyThing(sliderHints[j], isPrimaryKye, level);
+                            obj = MakeKeyThing(sliderHints[j], isPrimaryKey, level);
                             if (obj != null)
                             {
                                 obj["Code"] = codestr;
@@ -1591,8 +1591,8 @@ public class Generater2
 
                     string codestr = MakeRandomCode(digits, codenum, false);
 
-                    lockaobj["CodeType"] = minkey;
-                    lockaobj["UnlockCode"] = codestr;
+                    lockobj["CodeType"] = minkey;
+                    lockobj["UnlockCode"] = codestr;
 
                     string[] numstr = MakeRandomColorSlot(codenum);
 
@@ -1602,7 +1602,7 @@ public class Generater2
                         lst.Add(numstr[i]);
                     }
 
-                    lockaobj["CodeColor"] = lst;
+                    lockobj["CodeColor"] = lst;
 
                     int q = random.Range(0, colorHints.Count);
                     for (int i = 0; i < colorHints.Count; i++)
@@ -1611,7 +1611,7 @@ public class Generater2
                         ThingInfo key = Generater2.things[colorHints[j]];
                         if (key.colorHints == digits)
                         {
-                            obj = MakeKeyThing(colorHints[j], isPrimaryKye, level);
+                            obj = MakeKeyThing(colorHints[j], isPrimaryKey, level);
                             if (obj != null)
                             {
                                 obj["Code"] = codestr;
@@ -1638,15 +1638,15 @@ public class Generater2
                     string codestr = minkey;
                     string slotName = Lannedex.Util.JsonPath.getString(things[minkey].raw, "Slot", string.Empty);
 
-                    lockaobj["CodeType"] = minkey;
-                    lockaobj["UnlockCode"] = codestr + level;
-                    lockaobj["Slot"] = slotName;
+                    lockobj["CodeType"] = minkey;
+                    lockobj["UnlockCode"] = codestr + level;
+                    lockobj["Slot"] = slotName;
 
                     for (int i = 0; i < digits; i++)
                     {
-                        // Only the first mark is a primary key, where a further lock follows (isPrimaryKye).
+                        // Only the first mark is a primary key, where a further lock follows (isPrimaryKey).
                         // The rest are placed freely and share Name codestr+level with the lock's UnlockCode.
-                        Dictionary<string, object> obj2 = MakeKeyThing(codestr, isPrimaryKye && i == 0, level);
+                        Dictionary<string, object> obj2 = MakeKeyThing(codestr, isPrimaryKey && i == 0, level);
                         if (obj2 != null)
                         {
                             obj2["Name"] = codestr + level;
@@ -1662,12 +1662,12 @@ public class Generater2
                 }
                 else
                 {
-                    obj = MakeKeyThing(minkey, isPrimaryKye, level);
+                    obj = MakeKeyThing(minkey, isPrimaryKey, level);
                     if (obj != null)
                     {
                         obj["Name"] = obj["Thing"].ToString() + level;
-                        lockaobj["UnlockCode"] = obj["Thing"].ToString() + level;
-                        lockaobj["CodeType"] = "Item";
+                        lockobj["UnlockCode"] = obj["Thing"].ToString() + level;
+                        lockobj["CodeType"] = "Item";
                         keys.Add(obj);
                     }
 
@@ -1717,7 +1717,7 @@ public class Generater2
                             {
                                 lockColor = lockColors[UsedColor[minkey] % lockColors.Count].ToString();
                             }
-                            lockaobj["Color"] = lockColor;
+                            lockobj["Color"] = lockColor;
 
                             List<string> keyz = new List<string>(UsedLock.Keys);
 
@@ -1737,7 +1737,7 @@ public class Generater2
 
                     // The lock's Uids element becomes a record of its code and the uids of its
                     // keys, which the room exposes as LockKeys.
-                    Uids[Lannedex.Util.JsonPath.getInt(lockaobj, "Uid", 0)] = new Dictionary<string, object> { { "code", Lannedex.Util.JsonPath.getString(lockaobj, "Thing", string.Empty) + ":" + Lannedex.Util.JsonPath.getString(lockaobj, "UnlockCode", string.Empty) + Lannedex.Util.JsonPath.getString(lockaobj, "String", string.Empty) }, { "keys", keysUids } };
+                    Uids[Lannedex.Util.JsonPath.getInt(lockobj, "Uid", 0)] = new Dictionary<string, object> { { "code", Lannedex.Util.JsonPath.getString(lockobj, "Thing", string.Empty) + ":" + Lannedex.Util.JsonPath.getString(lockobj, "UnlockCode", string.Empty) + Lannedex.Util.JsonPath.getString(lockobj, "String", string.Empty) }, { "keys", keysUids } };
 
                 }
             }
@@ -1867,16 +1867,16 @@ public class Generater2
 
         public string DumpParent(Dictionary<string, object> targetobject)
         {
-            string parentobject = string.Empty;
+            string dump = string.Empty;
 
             Dictionary<string, object> pr = targetobject;
 
             while (pr != null)
             {
-                parentobject += pr["Thing"].ToString() + ">";
+                dump += pr["Thing"].ToString() + ">";
                 pr = RoomStack[pr];
             }
-            return parentobject;
+            return dump;
         }
 
         //ターゲットとロックオブジェを接続する
@@ -1930,7 +1930,7 @@ public class Generater2
         /// Depth is capped at 10. Each level tries a free slot first, then builds a parent that can
         /// hold this thing, and places the thing inside that new parent.
         /// </summary>
-        public Dictionary<string, object> MakeReverseEntry(string thingname, bool isPrimaryKye, int depth)
+        public Dictionary<string, object> MakeReverseEntry(string thingname, bool isPrimaryKey, int depth)
         {
             if(depth>10)
             {
@@ -1946,11 +1946,11 @@ public class Generater2
                 // entries, or at depth 0 when random.Range(0, 1) returns 0. With an exclusive
                 // upper bound that range only yields 0, so every depth-0 primary request is
                 // forced.
-                bool force = isPrimaryKye && (info.rentrys==null || (depth == 0 && 0 == random.Range(0, 1)));
+                bool force = isPrimaryKey && (info.rentrys==null || (depth == 0 && 0 == random.Range(0, 1)));
 
                 if (!force)
                 {
-                    Dictionary<string, object> res = MakeEntryFromEntrySlot(thingname, isPrimaryKye);
+                    Dictionary<string, object> res = MakeEntryFromEntrySlot(thingname, isPrimaryKey);
                     if (res != null)
                     {
                         return res;
@@ -1966,7 +1966,7 @@ public class Generater2
                 List<ThingInfo> thingKeys = new List<ThingInfo>();
                 foreach (KeyValuePair<ThingInfo, ThingInfo.Entry> pr in info.rentrys)
                 {
-                    if (isPrimaryKye)
+                    if (isPrimaryKey)
                     {
                         // A primary key may only go inside parents that can be locked, directly or
                         // through an ancestor, and never in an outside entry.
@@ -1991,14 +1991,14 @@ public class Generater2
                     Log(thingname + " を作るため " + mem.name + " を作れるか試してみる try:" + i.ToString());
                     // Once a lockable parent is in the chain, the requirement is dropped for the
                     // levels above it.
-                    Dictionary<string, object> key = MakeReverseEntry(mem.name, mem.IsLockable()?false: isPrimaryKye, depth + 1);
+                    Dictionary<string, object> key = MakeReverseEntry(mem.name, mem.IsLockable()?false: isPrimaryKey, depth + 1);
                     if (key != null)
                     {
                         switch (info.type)
                         {
                             case ThingInfo.ReType.Entrys:
                                 Log("ThingInfo.ReType.Entrys:" + thingname + ":" + mem.name);
-                                Dictionary<string, object> inst = MakeEntryFromEntrySlotWithObject(thingname, isPrimaryKye, key);
+                                Dictionary<string, object> inst = MakeEntryFromEntrySlotWithObject(thingname, isPrimaryKey, key);
                                 if (inst != null)
                                 {
                                     return inst;
@@ -2018,7 +2018,7 @@ public class Generater2
                                     }
 
                                     //forceだったけども、やめてランダムに試す
-                                    return MakeEntryFromEntrySlot(thingname, isPrimaryKye);
+                                    return MakeEntryFromEntrySlot(thingname, isPrimaryKey);
                                 }
                             case ThingInfo.ReType.Parts:
                                 Log("ThingInfo.ReType.Parts:" + thingname);
@@ -2028,7 +2028,7 @@ public class Generater2
                                 if (parts != null && parts.Count > 0)
                                 {
 
-                                    Log(thingname + " は " + mem.name + " のパーツとして生成" + (isPrimaryKye ? "[PrimaryKye]" : string.Empty));
+                                    Log(thingname + " は " + mem.name + " のパーツとして生成" + (isPrimaryKey ? "[PrimaryKye]" : string.Empty));
 
                                     return parts[random.Range(0, parts.Count)] as Dictionary<string, object>;
                                 }
@@ -2066,7 +2066,7 @@ public class Generater2
                 // A forced attempt that found no parent still falls back to any free slot.
                 if (force)
                 {
-                    return MakeEntryFromEntrySlot(thingname, isPrimaryKye);
+                    return MakeEntryFromEntrySlot(thingname, isPrimaryKey);
                 }
 
                 LogError("*** " + thingname + " の生成失敗 : " + thingKeys.Count);
@@ -2114,7 +2114,7 @@ public class Generater2
                     if (fontstr == "Pict")
                     {
                         string codestr = CodeSet[setno];
-                        string unlockcodestr = MakeRandomCode(pictlen, codestr.Length, false); // digits, accecpmContinuity
+                        string unlockcodestr = MakeRandomCode(pictlen, codestr.Length, false); // digits, acceptContinuity
                         string strcode = string.Empty;
                         for (int j = 0; j < unlockcodestr.Length; j++)
                         {

@@ -11,7 +11,7 @@ public class GeneraterMath {
 		}
 		return str;
 	}
-	public static string[] MakeMath (IRandomizer random,int digits,float level,System.Func<string> valiable) {
+	public static string[] MakeMath (IRandomizer random,int digits,float level,System.Func<string> variable) {
 		string a = MakeRandomCode (random, digits);
 		// Because b never exceeds level, a level of 0.5 or lower always gives the plain code, and
 		// higher levels open the riddle branches.
@@ -19,7 +19,7 @@ public class GeneraterMath {
 		if (b > 0.5) {
 			int aNum = int.Parse (a);
 			if (b < 0.75) {
-				string v = valiable();
+				string v = variable();
 				int amari = random.Range(0,aNum);
 				// For example, with code 4821 and amari 300, the hint is v=4521, so 300+v=4821.
 				int mimi = aNum - amari;
@@ -28,7 +28,7 @@ public class GeneraterMath {
 				return new string[]{a,q,hint};
 			}
 			if (b < 0.9) {
-				string v = valiable();
+				string v = variable();
 				// This upper bound is meant to keep mimi within the given number of digits.
 				int amari = random.Range(0,(int)System.Math.Pow(10,digits) - 1 - aNum);
 				int mimi = aNum + amari;
@@ -36,8 +36,8 @@ public class GeneraterMath {
 				string hint = v + "=" + amari.ToString();
 				return new string[]{a,q,hint};
 			}
-			string v1 = valiable();
-			string v2 = valiable();
+			string v1 = variable();
+			string v2 = variable();
 			int amari1 = random.Range(0,aNum/2);
 			int amari2 = random.Range(0,aNum/2);
 			int mimi3 = aNum - amari1 - amari2;

@@ -18,7 +18,7 @@ public class OpenableScript : MonoBehaviour {
 	
 	public Vector3 OpenPosition { get {	return openable.position; } }
 	public Vector3 OpenRotation {  get { return openable.rotation; } }
-	public string Opened {	get { return openable.opend; } }
+	public string Opened {	get { return openable.opened; } }
 	public bool CloseVisible { get { return openable.raw.getBool( "CloseVisible", false ); } }
 	
 	
