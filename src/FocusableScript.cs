@@ -7,7 +7,7 @@ using System.Collections.Generic;
 /// </summary>
 public class FocusableScript : MonoBehaviour {
     private static bool cameraMoving = false;
-    private static FocusableScript crntFocusble = null;
+    private static FocusableScript crntFocusable = null;
     private static List<GameObject> colliderList = new List<GameObject>();
     public float FocusHeight;
     public float FocusLength;
@@ -19,7 +19,7 @@ public class FocusableScript : MonoBehaviour {
 
     private static float panValue = 0.0f;	// 左右移動
     public static void Clear() {
-        crntFocusble = null;
+        crntFocusable = null;
         crntDir = 0;
         panValue = 0.0f;
         crntCollider = false;
@@ -32,7 +32,7 @@ public class FocusableScript : MonoBehaviour {
         Vector3 pos = new Vector3(center.x + Mathf.Sin(Mathf.PI * wr / 180f) * FocusLength, center.y + FocusHeight, center.z + Mathf.Cos(Mathf.PI * wr / 180f) * FocusLength);
         return pos;
     }
-    public void SetCamera(Transform camtrans, float maxEyeHeight, float leap) {
+    public void SetCamera(Transform camtrans, float maxEyeHeight, float lerp) {
         // While the camera is blocked by an object on the focused wall it stays where it is; Back,
         // PanTarget and a focus change clear this.
         if (crntCollider) return;
@@ -40,9 +40,9 @@ public class FocusableScript : MonoBehaviour {
         Vector3 pos = CameraPos();
         // 高さを制限
         Vector3 pspos = new Vector3(pos.x, Mathf.Min(pos.y, maxEyeHeight), pos.z);
-        camtrans.position = Vector3.Lerp(camtrans.position, pspos, leap);
+        camtrans.position = Vector3.Lerp(camtrans.position, pspos, lerp);
         if ((center - pspos).magnitude > 0.0f) {
-            camtrans.rotation = Quaternion.Lerp(camtrans.rotation, Quaternion.LookRotation(center - pspos), leap);
+            camtrans.rotation = Quaternion.Lerp(camtrans.rotation, Quaternion.LookRotation(center - pspos), lerp);
         }
 
         if (cameraMoving) {
@@ -58,11 +58,11 @@ public class FocusableScript : MonoBehaviour {
         }
     }
     public static bool IsCameraMoving() {
-        return crntFocusble != null && cameraMoving;
+        return crntFocusable != null && cameraMoving;
     }
-    public static void SetCamera(Transform camtrans, float leap) {
-        if (crntFocusble != null) {
-            crntFocusble.SetCamera(camtrans, 2.25f, leap);
+    public static void SetCamera(Transform camtrans, float lerp) {
+        if (crntFocusable != null) {
+            crntFocusable.SetCamera(camtrans, 2.25f, lerp);
         }
         else {
             // パン移動
@@ -70,9 +70,9 @@ public class FocusableScript : MonoBehaviour {
             float length = 2.0f;
             Vector3 center = new Vector3(0.0f, 1.6f, 0.0f);
             Vector3 pos = new Vector3(Mathf.Sin(Mathf.PI * wr / 180f) * length, 1.8f, Mathf.Cos(Mathf.PI * wr / 180f) * length);
-            camtrans.position = Vector3.Lerp(camtrans.position, pos, leap);
+            camtrans.position = Vector3.Lerp(camtrans.position, pos, lerp);
             if ((center - pos).magnitude > 0.01f) {
-                camtrans.rotation = Quaternion.Lerp(camtrans.rotation, Quaternion.LookRotation(center - pos), leap);
+                camtrans.rotation = Quaternion.Lerp(camtrans.rotation, Quaternion.LookRotation(center - pos), lerp);
             }
         }
 	}
@@ -83,7 +83,7 @@ public class FocusableScript : MonoBehaviour {
             // Starts from the parent so this object itself is not found, and walks up until it
             // reaches the current focus, then focuses this object.
             FocusableScript fj = transform.parent.GetComponentInParent<FocusableScript>();
-            if( fj == crntFocusble ) {
+            if( fj == crntFocusable ) {
                 SetFocus();
                 return( true );
             }
@@ -103,16 +103,16 @@ public class FocusableScript : MonoBehaviour {
     }
 
     public static bool IsCrntChildOf(Transform obj) {
-        return crntFocusble != null && crntFocusble.IsChildOf(obj);
+        return crntFocusable != null && crntFocusable.IsChildOf(obj);
     }
 
     private static bool crntCollider = false;
     public static void HitCamera(GameObject hit) {
-        if (crntFocusble != null) {
+        if (crntFocusable != null) {
             ThingScript hs = hit.GetComponent<ThingScript>();
             // Objects on a different wall than the focused thing are hidden and remembered so they
             // can be shown again; anything else stops the camera.
-            if (hs != null && hs.FindThingInParent("Wall") != crntFocusble.thing.FindThingInParent("Wall") && hs.FindThingInParent("Wall") != null) {
+            if (hs != null && hs.FindThingInParent("Wall") != crntFocusable.thing.FindThingInParent("Wall") && hs.FindThingInParent("Wall") != null) {
                 hit.SetActive(false);
                 colliderList.Add(hit);
                 return;
@@ -120,7 +120,7 @@ public class FocusableScript : MonoBehaviour {
         }
         crntCollider = true;
     }
-    public static void DispCplliderObjects() {
+    public static void DispColliderObjects() {
         foreach (GameObject collider in colliderList) {
             collider.SetActive(true);
         }
@@ -129,25 +129,25 @@ public class FocusableScript : MonoBehaviour {
 
     // フォーカスを移動する
     private static void SetCrntFocus(FocusableScript fs) {
-        if (crntFocusble != fs) {
+        if (crntFocusable != fs) {
             // Two different scripts on the same transform would make focus toggle between them, so
             // this is logged and ignored.
-            if (crntFocusble != null && fs != null && crntFocusble.transform == fs.transform) {
+            if (crntFocusable != null && fs != null && crntFocusable.transform == fs.transform) {
                 Debug.LogError("SetCrntFocus Error : " + fs.name);
                 return;
             }
-            if (crntFocusble != null) {
+            if (crntFocusable != null) {
                 // The previous focus gets its colliders back and the new one loses them, so the
                 // focused object does not block clicks on its own children.
-                ThingScript.SetColliderEnable(crntFocusble.gameObject, true);
+                ThingScript.SetColliderEnable(crntFocusable.gameObject, true);
             }
             cameraMoving = true;
-            crntFocusble = fs;
-            if (crntFocusble != null) {
-                ThingScript.SetColliderEnable(crntFocusble.gameObject, false);
+            crntFocusable = fs;
+            if (crntFocusable != null) {
+                ThingScript.SetColliderEnable(crntFocusable.gameObject, false);
             }
             crntCollider = false;
-            OpenableScript.CloseExceptFocusable(crntFocusble);
+            OpenableScript.CloseExceptFocusable(crntFocusable);
             // キー(チェックポイントなど)に当たったらロック解除
             if (fs != null && fs.thing != null && fs.thing.uid >= 0) {
                 GameScript.Instance.ProgressKeyLockArr(fs.thing.uid, false);
@@ -157,8 +157,8 @@ public class FocusableScript : MonoBehaviour {
     public void SetFocus() {
         SetCrntFocus(this);
     }
-    public bool IsCurrentFocusble() {
-        return (this == crntFocusble);
+    public bool IsCurrentFocusable() {
+        return (this == crntFocusable);
     }
     // 深さを数える
     public int CountDepth() {
@@ -176,9 +176,9 @@ public class FocusableScript : MonoBehaviour {
     public static FocusableScript GetBackFocusable() {
         // 親をフォーカスする |
 
-        if (crntFocusble != null && crntFocusble.transform.parent != null) {
-            FocusableScript fj = crntFocusble.transform.parent.GetComponentInParent<FocusableScript>();
-            if (fj != null && crntFocusble != fj) {
+        if (crntFocusable != null && crntFocusable.transform.parent != null) {
+            FocusableScript fj = crntFocusable.transform.parent.GetComponentInParent<FocusableScript>();
+            if (fj != null && crntFocusable != fj) {
                 return fj;
             }
         }
@@ -189,18 +189,18 @@ public class FocusableScript : MonoBehaviour {
         // 親をフォーカスする |
         crntCollider = false;
 
-        if (crntFocusble != null && crntFocusble.transform.parent != null) {
-            FocusableScript fj = crntFocusble.transform.parent.GetComponentInParent<FocusableScript>();
-            if (fj != null && crntFocusble != fj) {
+        if (crntFocusable != null && crntFocusable.transform.parent != null) {
+            FocusableScript fj = crntFocusable.transform.parent.GetComponentInParent<FocusableScript>();
+            if (fj != null && crntFocusable != fj) {
                 fj.SetFocus();
             }
             else {
-                float wx = Mathf.Atan2(crntFocusble.transform.position.x, crntFocusble.transform.position.z);
+                float wx = Mathf.Atan2(crntFocusable.transform.position.x, crntFocusable.transform.position.z);
                 // Converts the yaw around the room origin to one of eight 45-degree sectors; +180
                 // shifts the range to 0..360 and +22.5 centres each sector, e.g. atan2 giving 90
                 // degrees yields (90+180+22.5)/45 = 6.
                 crntDir = (int)(Mathf.Rad2Deg * wx + 180f + 22.5f)/45;
-                DispCplliderObjects();
+                DispColliderObjects();
                 SetCrntFocus(null);
             }
             return (true);
@@ -212,7 +212,7 @@ public class FocusableScript : MonoBehaviour {
         crntCollider = false;
         float wx = Mathf.Atan2(objtrns.position.x, objtrns.position.z);
         crntDir = (int)(Mathf.Rad2Deg * wx + 180f + 22.5f) / 45;
-        DispCplliderObjects();
+        DispColliderObjects();
         SetCrntFocus(null);
 	}
     public static void Pan(float value) {
@@ -231,12 +231,12 @@ public class FocusableScript : MonoBehaviour {
     }
 
     public static void Left() {
-        if (crntFocusble != null && crntFocusble.transform.parent != null) {
-            int child = crntFocusble.transform.parent.childCount;
-            int cur = crntFocusble.transform.GetSiblingIndex();
+        if (crntFocusable != null && crntFocusable.transform.parent != null) {
+            int child = crntFocusable.transform.parent.childCount;
+            int cur = crntFocusable.transform.GetSiblingIndex();
             // 回転
             for (int offset = cur + 1; offset % child != cur; offset++) {
-                FocusableScript fj = crntFocusble.transform.parent.GetChild(offset % child).GetComponent<FocusableScript>();
+                FocusableScript fj = crntFocusable.transform.parent.GetChild(offset % child).GetComponent<FocusableScript>();
                 if (fj != null) {
                     fj.SetFocus();
                     break;
@@ -249,12 +249,12 @@ public class FocusableScript : MonoBehaviour {
     }
 
     public static void Right() {
-        if (crntFocusble != null && crntFocusble.transform.parent != null) {
-            int child = crntFocusble.transform.parent.childCount;
-            int cur = crntFocusble.transform.GetSiblingIndex();
+        if (crntFocusable != null && crntFocusable.transform.parent != null) {
+            int child = crntFocusable.transform.parent.childCount;
+            int cur = crntFocusable.transform.GetSiblingIndex();
             // 回転
             for (int offset = cur + child - 1; offset % child != cur; offset = (offset == 0 ? child : offset)-1) {
-                FocusableScript fj = crntFocusble.transform.parent.GetChild(offset % child).GetComponent<FocusableScript>();
+                FocusableScript fj = crntFocusable.transform.parent.GetChild(offset % child).GetComponent<FocusableScript>();
                 if (fj != null) {
                     fj.SetFocus();
                     break;
@@ -266,7 +266,7 @@ public class FocusableScript : MonoBehaviour {
         }
     }
     public static FocusableScript GetCurrent() {
-        return crntFocusble;
+        return crntFocusable;
     }
 
 }

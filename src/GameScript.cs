@@ -61,7 +61,7 @@ public class GameScript : MonoBehaviour {
     private float addTimeCount = 0;
     private float time = 0;
     private float maxTime = 0;
-    private float elpsedTime = 0;
+    private float elapsedTime = 0;
     private float demoCameraRot = 0;
     private Text timeText = null;
     private IEnumerator<float> roomEnumerator = null;
@@ -90,7 +90,7 @@ public class GameScript : MonoBehaviour {
 		} else {
 			maxTime = time = 0;
 		}
-		elpsedTime = 0;
+		elapsedTime = 0;
         safeCloseTime = 0;
         FocusableScript.SetCamera( Camera.main.transform, 1 );
     }
@@ -110,7 +110,7 @@ public class GameScript : MonoBehaviour {
         HintTarget.defaultCamera = Camera.main;
         HintTarget.uiCamera = uiCanvas.worldCamera;
     }
-    private void KeyLockStandby( Dictionary<int,ThingScript> ui ){
+    private void KeyLockStandby( Dictionary<int,ThingScript> uiddb ){
         if (keylockarr != null) {
             if (keylockarr.Count > 0){
                 if (keylockarr[0] != null && keylockarr[0].gameObject != null) {
@@ -126,7 +126,7 @@ public class GameScript : MonoBehaviour {
             }
         }
         keylockarrbit.Clear ();
-        keylockarr = ui;
+        keylockarr = uiddb;
         // Entry 0 is the room root; it is moved under the default canvas and is the object
         // destroyed when the next room replaces this one.
         keylockarr[0].transform.SetParent( defaultCanvas.transform, false );
@@ -249,7 +249,7 @@ public class GameScript : MonoBehaviour {
                 itemBase.transform.localRotation = Quaternion.AngleAxis( Time.deltaTime * 100, Vector3.down ) * itemBase.transform.localRotation;
 			}
         }else if( isPlaying ){
-            if( OpenableScript.IsBussy ){
+            if( OpenableScript.IsBusy ){
                 safeCloseTime += Time.deltaTime;
                 // If an openable part stays busy for more than 3 seconds its closing is forced, so
                 // input cannot stay blocked.
@@ -259,7 +259,7 @@ public class GameScript : MonoBehaviour {
             } else {
                 safeCloseTime = 0;
             }
-			elpsedTime += Time.deltaTime;
+			elapsedTime += Time.deltaTime;
 			if (maxTime > 0) {
 				if (addTime > 0) {
 					addTimeCount -= Time.deltaTime;
@@ -446,8 +446,8 @@ public class GameScript : MonoBehaviour {
 		return string.Format ("{0:D2}:{1:D2}", minute,sec);
 	}
 	public string GetElapsedTimeText(){
-		var minute = ((int)elpsedTime) / 60;
-		var sec = ((int)elpsedTime) % 60;
+		var minute = ((int)elapsedTime) / 60;
+		var sec = ((int)elapsedTime) % 60;
 		return string.Format ("{0:D2}:{1:D2}", minute,sec);
 	}
 	public float GetStarValue(){
@@ -499,9 +499,9 @@ public class GameScript : MonoBehaviour {
             hintTargets [targuiid] = ht;
             var offsets = Vector3.zero;
             var count = 0;
-            var cos = ht.TargetObject.GetComponentsInChildren<BoxCollider> ();
-			for (var i = 0; i < cos.Length; i++) {
-				var c = cos [i];
+            var colliders = ht.TargetObject.GetComponentsInChildren<BoxCollider> ();
+			for (var i = 0; i < colliders.Length; i++) {
+				var c = colliders [i];
 				// The marker sits at the average of the box collider centres scaled by the
 				// object's world scale; with no box colliders the focusable's centre offset is
 				// used instead.
@@ -511,9 +511,9 @@ public class GameScript : MonoBehaviour {
             if (count > 0) {
                 ht.TargetOffset = offsets / count;
             } else {
-                var fable = ht.TargetObject.GetComponent<FocusableScript>();
-                if (fable != null) {
-                    ht.TargetOffset = fable.CenterOffset;
+                var focusable = ht.TargetObject.GetComponent<FocusableScript>();
+                if (focusable != null) {
+                    ht.TargetOffset = focusable.CenterOffset;
                 }
             }
             var fs = keylockarr [targuiid].GetRootFocusable ();

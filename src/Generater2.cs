@@ -466,7 +466,7 @@ public class Generater2
             if (body.ContainsKey("Class"))
             {
                 Dictionary<string, object> newbody = Lannedex.Util.JsonPath.copyObject(Generater2.things[body["Class"].ToString()].raw) as Dictionary<string, object>;
-                Lannedex.Util.JsonPath.margeDictionary(newbody, body);
+                Lannedex.Util.JsonPath.mergeDictionary(newbody, body);
                 body = newbody;
             }
 

@@ -40,14 +40,14 @@ public class IMobileNativeAdWrap
 			IMobileNativeAdParams  param = new IMobileNativeAdParams();
 			param.requestAdCount = 1;
 			param.nativeImageGetFlag = true;
-			System.Action<IMobileNativeAdObject[]> cx = (IMobileNativeAdObject[] adArray) => {
+			System.Action<IMobileNativeAdObject[]> callback = (IMobileNativeAdObject[] adArray) => {
 				// Only the first ad of a non-empty result is kept, matching requestAdCount of 1.
 				if( adArray != null && adArray.Length > 0 ){
 					adIndex++;
 					nativeAdData = adArray[0];
 				}
 			};
-			IMobileSdkAdsUnityPlugin.getNativeAdData(sid, param , cx, false);
+			IMobileSdkAdsUnityPlugin.getNativeAdData(sid, param , callback, false);
 		}else{
 			IMobileSdkAdsUnityPlugin.start(sid);
 		}

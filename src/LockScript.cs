@@ -38,7 +38,7 @@ public class LockScript : MonoBehaviour{
 	/// Children named "_codeN", "_sliderN" or "_buttonN" are indexed by N; every index from 0 to
 	/// the unlock code length minus one must exist or the setup loop throws.
 	/// </summary>
-	public void Intialize(){
+	public void Initialize(){
 		if(Type == LockType.Number || Type == LockType.Code){
 			foreach(Transform t in GetComponentsInChildren<Transform>(true)){
 				if(t.name.IndexOf("_code")==0){

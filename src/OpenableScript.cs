@@ -41,7 +41,7 @@ public class OpenableScript : MonoBehaviour {
 	/// True while any open or close animation is running, since entries leave actionOpenables only
 	/// in PostOpen, PostClose, OnDestroy or AbortClose.
 	/// </summary>
-	public static bool IsBussy { 
+	public static bool IsBusy { 
 		get { return actionOpenables.Count != 0; }
  	}
 	

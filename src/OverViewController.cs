@@ -12,7 +12,7 @@ public class OverViewController : TweenViewController {
 	/// Seconds before the demo scene starts behind this screen; counting stops once it drops to
 	/// zero so it runs only once.
 	/// </summary>
-	float delatTime = 2.5f;
+	float delayTime = 2.5f;
 	
 	void Start( ) {
 		
@@ -32,10 +32,10 @@ public class OverViewController : TweenViewController {
 	void Update( ) {
 		
 		// Without GameScript the countdown never runs.
-		if( GameScript.Instance != null && delatTime > 0 ) {
-			delatTime -= Time.deltaTime;
+		if( GameScript.Instance != null && delayTime > 0 ) {
+			delayTime -= Time.deltaTime;
 			
-			if( delatTime <= 0 ) {
+			if( delayTime <= 0 ) {
 				GameScript.Instance.StartDemoScene( );
 				GameScript.Instance.StartFade( GameScript.Instance.colorSet[3].color, 0.2f );
 			}

@@ -9,7 +9,7 @@ public class RectTransformCamera : MonoBehaviour {
 	public bool isHorizontalFOV;
 	public float horizontalFOV = 60.0f;
 
-	private void AdjastSize()
+	private void AdjustSize()
 	{
 		if (canvas == null)
 		{
@@ -57,6 +57,6 @@ public class RectTransformCamera : MonoBehaviour {
 	// Use this for initialization
 	void Start () 
 	{
-		AdjastSize();
+		AdjustSize();
 	}
 }

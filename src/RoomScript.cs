@@ -12,7 +12,7 @@ public class RoomScript
 {
 	Font pictFont;
 	/// <summary>
-	/// Loads the master thing definitions once per instance; GetThing lookups in CreateTing depend
+	/// Loads the master thing definitions once per instance; GetThing lookups in CreateThing depend
 	/// on this having run.
 	/// </summary>
 	public RoomScript()
@@ -32,7 +32,7 @@ public class RoomScript
 		// Frees assets left over from the previous room before building a new one.
 		Resources.UnloadUnusedAssets();
 		var uiddb = new Dictionary<int, ThingScript> ();
-		var res = CreateTing (null, null, roomDic, false, uiddb);
+		var res = CreateThing (null, null, roomDic, false, uiddb);
 		// uiddb[0] must exist after building, so the room data needs an entry with Uid 0;
 		// otherwise this throws. Both values default to 0.5.
 		var ambient = Lannedex.Util.JsonPath.getFloat (uiddb [0].raw, "Ambient", 0.5f);
@@ -79,14 +79,14 @@ public class RoomScript
 		if(rend!=null)
 		{
 			var mats = rend.materials;
-			bool fud = false;
+			bool found = false;
 			for(int i=0; i<mats.Length; i++){
 				if(mats[i].name.IndexOf("DefaultMaterial")==0){
 					mats[i] = mat;
-					fud = true;
+					found = true;
 				}
 			}
-			if(fud){
+			if(found){
 				// Renderer.materials returns a copy, so the edited array must be assigned back for
 				// the change to show.
 				rend.materials = mats;
@@ -136,7 +136,7 @@ public class RoomScript
 	/// Builds one thing and, recursively, its Parts, Entrys and Locks. Returns null when dic lacks
 	/// "Thing" or the prefab is missing, and callers skip null children.
 	/// </summary>
-	ThingScript CreateTing(GameObject parent, Dictionary<string, object> parentdic, Dictionary<string, object> dic, bool isParts, Dictionary<int, ThingScript> uiddb)
+	ThingScript CreateThing(GameObject parent, Dictionary<string, object> parentdic, Dictionary<string, object> dic, bool isParts, Dictionary<int, ThingScript> uiddb)
 	{
 		if (dic!=null && dic.ContainsKey("Thing")) {
 			var thingname = dic ["Thing"].ToString ();
@@ -278,7 +278,7 @@ public class RoomScript
 				}
 				// Initialise runs after all lock fields and fonts are set, and before the lock is
 				// attached to an openable.
-				thingscript.locks.Intialize();
+				thingscript.locks.Initialize();
                 if (thingscript.openable != null)
                 {
                     thingscript.openable.AddLock(thingscript.locks);
@@ -326,28 +326,28 @@ public class RoomScript
 				for(int i=0; plist!=null && i<plist.Count; i++){
 					// Parts are children marked isParts; their taps resolve to the parts root
 					// through GetPartsRoot.
-					CreateTing(obj, dic, plist[i] as Dictionary<string, object>, true, uiddb);
+					CreateThing(obj, dic, plist[i] as Dictionary<string, object>, true, uiddb);
 				}
 			}
 			if (dic.TryGetValue("Entrys", out tmp)) {
 				var plist = tmp as List<object>;
 				for(int i=0; plist!=null && i<plist.Count; i++){
-					var ting = CreateTing(obj, dic, plist[i] as Dictionary<string, object>, false, uiddb);
+					var child = CreateThing(obj, dic, plist[i] as Dictionary<string, object>, false, uiddb);
 					// Entries marked Outside do not become dependencies of the opener.
-					if(thingscript.openable!=null && ting!=null&&!ting.outside){
-						thingscript.openable.AddDependency(ting);
+					if(thingscript.openable!=null && child!=null&&!child.outside){
+						thingscript.openable.AddDependency(child);
 					}
 				}
 			}
 			if (dic.TryGetValue("Locks", out tmp)) {
 				var plist = tmp as List<object>;
 				for(int i=0; plist!=null && i<plist.Count; i++){
-					var ting = CreateTing(obj, dic, plist[i] as Dictionary<string, object>, true, uiddb);
+					var child = CreateThing(obj, dic, plist[i] as Dictionary<string, object>, true, uiddb);
 					// Only lock children that cannot open themselves gate this openable;
 					// self-opening locks keep their own target.
-					if(thingscript.openable!=null && ting!=null&&ting.locks!=null&&ting.openable==null){
-						thingscript.openable.AddLock(ting.locks);
-                        ting.locks.target = thingscript.openable;
+					if(thingscript.openable!=null && child!=null&&child.locks!=null&&child.openable==null){
+						thingscript.openable.AddLock(child.locks);
+                        child.locks.target = thingscript.openable;
                     }
 				}
 			}

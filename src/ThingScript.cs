@@ -42,10 +42,10 @@ public class ThingScript : MonoBehaviour, IPointerClickHandler, IPointerDownHand
 	{
 		var res = new List<ThingScript> ();
 		var root = GetPartsRoot ();
-		foreach (var ting in root.GetComponentsInChildren<ThingScript>()) {
+		foreach (var thing in root.GetComponentsInChildren<ThingScript>()) {
 			// The root check excludes parts belonging to nested roots below this root.
-			if(ting.isParts && ting.group == gid && ting.GetPartsRoot()==root){
-				res.Add(ting);
+			if(thing.isParts && thing.group == gid && thing.GetPartsRoot()==root){
+				res.Add(thing);
 			}
 		}
 		return res;
@@ -92,11 +92,11 @@ public class ThingScript : MonoBehaviour, IPointerClickHandler, IPointerDownHand
     }
 
 
-	void TouchAction(bool isItemFocusMode, GameObject clickObjeck, PointerEventData eventData)
+	void TouchAction(bool isItemFocusMode, GameObject clickObject, PointerEventData eventData)
 	{
 		// A lock that handles the tap consumes it only for parts; a non-part lock still falls
 		// through to open or get.
-		if (locks != null && locks.TouchLock(GameScript.Instance.GetUseItem(), clickObjeck) && isParts) {
+		if (locks != null && locks.TouchLock(GameScript.Instance.GetUseItem(), clickObject) && isParts) {
 			return;
 		}
 		if (isItemFocusMode)
@@ -143,7 +143,7 @@ public class ThingScript : MonoBehaviour, IPointerClickHandler, IPointerDownHand
 		if (outside) {
 			var parent = this.transform.parent != null ? this.transform.parent.GetComponent<ThingScript>() : null;
 			if (parent != null && parent!=this) {
-				parent.TouchAction (isItemFocusMode, clickObjeck, eventData);
+				parent.TouchAction (isItemFocusMode, clickObject, eventData);
 			}	
 		}
 	}
@@ -163,9 +163,9 @@ public class ThingScript : MonoBehaviour, IPointerClickHandler, IPointerDownHand
 		if (name == raw ["Thing"].ToString ()) {
 			return this;
 		} else if (this.transform.parent != null) {
-			var parent_light = this.transform.parent.GetComponent<ThingScript>();
-			if(parent_light!=null){
-				return parent_light.FindThingInParent(name);
+			var parentscript = this.transform.parent.GetComponent<ThingScript>();
+			if(parentscript!=null){
+				return parentscript.FindThingInParent(name);
 			}
 		}
 		return null;
@@ -175,7 +175,7 @@ public class ThingScript : MonoBehaviour, IPointerClickHandler, IPointerDownHand
 	/// Treats a child as the intended target when the tap direction is within 10 degrees of it and
 	/// an unobstructed ray from the camera hits it.
 	/// </summary>
-	bool NearChiledTouchCheck(PointerEventData eventData, Vector3 campos, Vector3 touchvec, ThingScript entry, GameObject target)
+	bool NearChildTouchCheck(PointerEventData eventData, Vector3 campos, Vector3 touchvec, ThingScript entry, GameObject target)
 	{
 		var epos = entry.transform.position;
 		var evec = (epos-campos).normalized;
@@ -199,19 +199,19 @@ public class ThingScript : MonoBehaviour, IPointerClickHandler, IPointerDownHand
 			var targetPos = eventData.pointerPressRaycast.worldPosition;
 			var touchvec = (targetPos - campos).normalized;
 			foreach (var entry in target.GetComponentsInChildren<GetableScript>()) {
-				if (entry.gameObject != target && NearChiledTouchCheck (eventData, campos, touchvec, entry.thing, target)) {
+				if (entry.gameObject != target && NearChildTouchCheck (eventData, campos, touchvec, entry.thing, target)) {
 					Debug.Log ("NearTouchCheck:GetableScript");
 					return true;
 				}
 			}
 			foreach (var entry in target.GetComponentsInChildren<OpenableScript>()) {
-				if (entry.gameObject != target && NearChiledTouchCheck (eventData, campos, touchvec, entry.thing, target)) {
+				if (entry.gameObject != target && NearChildTouchCheck (eventData, campos, touchvec, entry.thing, target)) {
 					Debug.Log ("NearTouchCheck:OpenableScript");
 					return true;
 				}
 			}
 			foreach (var entry in target.GetComponentsInChildren<FocusableScript>()) {
-				if (entry.gameObject != target && NearChiledTouchCheck (eventData, campos, touchvec, entry.thing, target)) {
+				if (entry.gameObject != target && NearChildTouchCheck (eventData, campos, touchvec, entry.thing, target)) {
 					
 					Debug.Log ("NearTouchCheck:FocusableScript");
 					return true;
@@ -224,7 +224,7 @@ public class ThingScript : MonoBehaviour, IPointerClickHandler, IPointerDownHand
 	public void ThingClick (PointerEventData eventData, GameObject target)
 	{
         // Taps are ignored while any open animation runs.
-        if (OpenableScript.IsBussy)
+        if (OpenableScript.IsBusy)
         {
             Debug.Log("Is Openable Byssy...");
             return;
@@ -235,7 +235,7 @@ public class ThingScript : MonoBehaviour, IPointerClickHandler, IPointerDownHand
             return;
         }
         var glfocus = GameScript.Instance.GetFocusItem ();
-		var currnetf = FocusableScript.GetCurrent ();
+		var currentFocus = FocusableScript.GetCurrent ();
         Debug.Log("ThingClick:" + this.name);
         if (glfocus != null)
         {
@@ -245,7 +245,7 @@ public class ThingScript : MonoBehaviour, IPointerClickHandler, IPointerDownHand
             Debug.Log("IsInItemSlot : TouchAction");
 
         }
-        else if (currnetf == null)
+        else if (currentFocus == null)
 		{
 			var root = GetRootFocusable();
             if(root!=null)
@@ -308,8 +308,8 @@ public class ThingScript : MonoBehaviour, IPointerClickHandler, IPointerDownHand
 			var rootObj = GetRootFocusable();
 			if(bscript != null && bscript.IsChildOf(this.transform)){
 				// While a lock is focused, taps on a plain thing around it do not leave focus.
-				if(currnetf.thing.locks!=null && getable==null&&locks==null){
-					Debug.Log("LOCKFOCUS:"+currnetf.name);
+				if(currentFocus.thing.locks!=null && getable==null&&locks==null){
+					Debug.Log("LOCKFOCUS:"+currentFocus.name);
 				}else{
 					FocusableScript.Back();
 					var fscr = GetComponentInParent<FocusableScript>();
@@ -326,7 +326,7 @@ public class ThingScript : MonoBehaviour, IPointerClickHandler, IPointerDownHand
 					Debug.Log ("Room Direct Othe Focus: TouchAction");
 					TouchAction(false, target, eventData);
 				}else if(eventData!=null){
-					NearTouchCheck(eventData, currnetf.gameObject);
+					NearTouchCheck(eventData, currentFocus.gameObject);
 				}
 			}
 		}

@@ -164,7 +164,7 @@ public class GameTests
 		var desk = Thing("Key1").GetRootFocusable();
 		var far = (Cam.position - desk.transform.position).magnitude;
 		TS.Reach(Thing("Key1").gameObject, 1);
-		Assert.True(desk.IsCurrentFocusble());
+		Assert.True(desk.IsCurrentFocusable());
 		Assert.True((Cam.position - desk.transform.position).magnitude < far - 0.5f);
 		TS.Find("GameMenu(Clone)/Back/BackImage");
 		Assert.Null(GameObject.Find("GameMenu(Clone)/Left"));

@@ -320,7 +320,7 @@ public class LogicTests
 		var copy = (Dictionary<string, object>)JsonPath.copyObject(src);
 		copy.getList("L").Add(2L);
 		Assert.Single(src.getList("L"));
-		JsonPath.margeDictionary(copy, (Dictionary<string, object>)Json.Deserialize("{\"G\":{\"Scale\":2},\"New\":true}"));
+		JsonPath.mergeDictionary(copy, (Dictionary<string, object>)Json.Deserialize("{\"G\":{\"Scale\":2},\"New\":true}"));
 		Assert.Equal(2, copy.getInt("G.Scale"));
 		Assert.Equal("a", copy.getString("G.Se"));
 		Assert.True(copy.getBool("New"));

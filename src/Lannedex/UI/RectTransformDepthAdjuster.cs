@@ -6,7 +6,7 @@ namespace Lannedex.UI
 	[RequireComponent(typeof(RectTransform))]
 	public class RectTransformDepthAdjuster : MonoBehaviour 
 	{
-		public void AdjastScale()
+		public void AdjustScale()
 		{
 			var canvas = GetComponentInParent<Canvas>();
 			// Only perspective cameras are handled. Scale grows with distance so the element keeps
@@ -16,15 +16,15 @@ namespace Lannedex.UI
 				var defaultDistance = canvas.planeDistance;
 				// With planeDistance 100, canvas z scale 1 and local z 50, the factor is 150 / 100
 				// = 1.5.
-				var adjastedDistance = canvas.planeDistance + canvas.gameObject.transform.lossyScale.z * transform.localPosition.z;
-				var adjastFactor = adjastedDistance / defaultDistance;
-				transform.localScale = Vector3.one * adjastFactor;
+				var adjustedDistance = canvas.planeDistance + canvas.gameObject.transform.lossyScale.z * transform.localPosition.z;
+				var adjustFactor = adjustedDistance / defaultDistance;
+				transform.localScale = Vector3.one * adjustFactor;
 			}
 		}
 
 		void Start()
 		{
-			AdjastScale();
+			AdjustScale();
 			// Runs once.
 			enabled = false;
 		}

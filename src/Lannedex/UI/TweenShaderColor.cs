@@ -20,12 +20,12 @@ namespace Lannedex.UI
 
     public bool isRecusive = true;
 
-    List<Material> childGraps;
+    List<Material> childMaterials;
 
     protected override void CaptureFrom()
     {
       // 初期値取得
-      childGraps = new List<Material>();
+      childMaterials = new List<Material>();
       if (isRecusive)
       {
         // 子オブジェクトを再帰的に検索する
@@ -34,7 +34,7 @@ namespace Lannedex.UI
           // Each Graphic gets its own copy of its material, so changing the colour leaves the
           // shared material of other objects unchanged.
           var m = GameObject.Instantiate(g.material);
-          childGraps.Add(m);
+          childMaterials.Add(m);
           g.material = m;
         }
       }
@@ -44,7 +44,7 @@ namespace Lannedex.UI
         foreach (var g in GetComponents<Graphic>())
         {
           var m = UnityEngine.Object.Instantiate(g.material);
-          childGraps.Add(m);
+          childMaterials.Add(m);
           g.material = m;
         }
       }
@@ -53,12 +53,12 @@ namespace Lannedex.UI
     protected override void OnSetValue(float par)
     {
       // 値変更
-      if (childGraps != null)
+      if (childMaterials != null)
       {
         // Linear blend: par 0 gives from, par 1 gives to, and 0.5 gives the midpoint. Nothing
         // changes until CaptureFrom has filled the list.
         var c = from * (1f - par) + to * par;
-        foreach (var m in childGraps)
+        foreach (var m in childMaterials)
         {
           m.SetColor(colorName, c);
         }

@@ -251,7 +251,7 @@ namespace Lannedex.Util
     /// dictionaries is merged the same way; any other key of src replaces dst's value with a copy
     /// of its own.
     /// </summary>
-    public static Dictionary<string, object> margeDictionary(Dictionary<string, object> dst, Dictionary<string, object> src)
+    public static Dictionary<string, object> mergeDictionary(Dictionary<string, object> dst, Dictionary<string, object> src)
     {
       if (dst == null || src == null)
       {
@@ -263,7 +263,7 @@ namespace Lannedex.Util
         var srcDic = kv.Value as Dictionary<string, object>;
         if (srcDic != null && dst.TryGetValue(kv.Key, out old) && old is Dictionary<string, object>)
         {
-          margeDictionary((Dictionary<string, object>)old, srcDic);
+          mergeDictionary((Dictionary<string, object>)old, srcDic);
         }
         else
         {
