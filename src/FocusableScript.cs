@@ -29,8 +29,7 @@ public class FocusableScript : MonoBehaviour {
     private Vector3 CameraPos() {
         Vector3 center = transform.position + (transform.rotation * CenterOffset);
         float wr = transform.rotation.eulerAngles.y;
-        Vector3 pos = new Vector3(center.x + Mathf.Sin(Mathf.PI * wr / 180f) * FocusLength, center.y + FocusHeight, center.z + Mathf.Cos(Mathf.PI * wr / 180f) * FocusLength);
-        return pos;
+        return new Vector3(center.x + Mathf.Sin(Mathf.PI * wr / 180f) * FocusLength, center.y + FocusHeight, center.z + Mathf.Cos(Mathf.PI * wr / 180f) * FocusLength);
     }
     public void SetCamera(Transform camtrans, float maxEyeHeight, float lerp) {
         // While the camera is blocked by an object on the focused wall it stays where it is; Back,

@@ -1801,9 +1801,8 @@ public class Generater2
             KeyValuePair<int, int> pr = selected[random.Range(0, selected.Count)];
 
             lockid = pr.Key;
-            int sel = pr.Value;
 
-            return locks[lockid].things[sel];
+            return locks[lockid].things[pr.Value];
         }
 
         /// <summary>
