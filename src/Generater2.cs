@@ -2273,7 +2273,7 @@ public class Generater2
                 {
                     // This reads entry.pad, so any thing that has Entrys must be made with a
                     // non-null entry.
-                    EntrySlot ee = new EntrySlot(this, res, info, info.entrys[i], entry.pad[0], entry.pad[1]);
+                    new EntrySlot(this, res, info, info.entrys[i], entry.pad[0], entry.pad[1]);
                 }
 
                 if (info.raw.ContainsKey("PostProc"))

@@ -32,10 +32,10 @@ public class SelectViewController : TweenViewController
 			// Fixed grid of 100 levels, 5 per row. Height covers 20 rows plus 0.75 of a box, e.g.
 			// a 500-wide content gives 100-pixel boxes and 2075 height.
 			var num = GameScript.LEVEL_MAX;
-			var colmn = 5;
+			var column = 5;
 			var icon_ratio = 0.75f;
-			var box_w = (int)(content.rect.width/colmn);
-			var box_h = (int)(box_w * (num/colmn + icon_ratio));
+			var box_w = (int)(content.rect.width/column);
+			var box_h = (int)(box_w * (num/column + icon_ratio));
 			content.sizeDelta = new Vector2(0, box_h);
 			for (var i=0; i<num; i++) {
 				var level = i + 1;
@@ -43,8 +43,8 @@ public class SelectViewController : TweenViewController
 				block.name = level.ToString ();
 				block.transform.SetParent (content, false);
 				block.transform.GetComponent<RectTransform>().anchoredPosition = new Vector2 (
-					i % colmn * box_w + box_w / 2,
-					box_h - (i / colmn * box_w + box_w * icon_ratio)
+					i % column * box_w + box_w / 2,
+					box_h - (i / column * box_w + box_w * icon_ratio)
 				);
 				block.transform.FindChild("Text").GetComponent<Text> ().text = level.ToString ();
 				// Star values: negative means locked, 0 means the next open level, 1 and up index
@@ -55,7 +55,7 @@ public class SelectViewController : TweenViewController
 						// Scrolls so the next open level's row is centred in the viewport; the
 						// fraction is measured from the top, hence 1 - pos.
 						var height = scrollrect.viewport.transform.GetComponent<RectTransform>().rect.height;
-						var offset = (i / colmn * box_w + box_w / 2) - height/2;
+						var offset = (i / column * box_w + box_w / 2) - height/2;
 						var pos = offset / (box_h - height);
 						scrollrect.normalizedPosition = new Vector2(0, 1-pos);
 						block.GetComponent<Image> ().color = GameScript.Instance.colorSet [2].color;

@@ -19,7 +19,7 @@ namespace Lannedex.UI
 		private RectTransform menuRect;
 		private RectTransform screenTrans;
 		private float crntDisp;
-		private bool isDraging;
+		private bool isDragging;
 		/// <summary>
 		/// Starting at 1 makes the drawer slide open after Start.
 		/// </summary>
@@ -31,12 +31,12 @@ namespace Lannedex.UI
 
 		public void OnBeginDrag(PointerEventData ped)
 		{
-			isDraging = true;
+			isDragging = true;
 		}
 
 		public void OnDrag(PointerEventData ped)
 		{
-			if (isDraging)
+			if (isDragging)
 			{
 				// This converts drag pixels into a fraction of the menu width. With a 1080-wide
 				// screen and parent and a 540-wide menu, a 108 px drag is 0.1 × 2 = 0.2.
@@ -57,9 +57,9 @@ namespace Lannedex.UI
 
 		public void OnEndDrag(PointerEventData ped)
 		{
-			if (isDraging)
+			if (isDragging)
 			{
-				isDraging = false;
+				isDragging = false;
 
 				// Releasing below half pops the view. Otherwise Update eases back toward
 				// targetDisp.
@@ -90,7 +90,7 @@ namespace Lannedex.UI
 		// Update is called once per frame
 		void Update () 
 		{
-			if (!isDraging)
+			if (!isDragging)
 			{
 				// The easing factor is capped at 1 so long frames cannot overshoot. Within 0.001
 				// it snaps exactly, which lets TransitionUpdate's equality test become true.
