@@ -1463,7 +1463,7 @@ public class Generater2
                     {
                         // Variable names cycle A..Z across the whole room, so the 27th becomes A
                         // again.
-                        return ((char)((int)'A' + (VariableCharCount++) % ('Z' - 'A' + 1))).ToString();
+                        return ((char)('A' + (VariableCharCount++) % ('Z' - 'A' + 1))).ToString();
                     });
 
                     obj = MakeKeyThing("String", isPrimaryKey, level);

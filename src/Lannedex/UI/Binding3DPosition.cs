@@ -38,7 +38,7 @@ namespace Lannedex.UI
 						Vector2 localPos;
 						// The parent-local point uses the canvas camera, which may differ from
 						// TargetCamera, the camera that projects the 3D target.
-						if (RectTransformUtility.ScreenPointToLocalPointInRectangle(transform.parent as RectTransform, (Vector2)screenPos, canvas.worldCamera, out localPos))
+						if (RectTransformUtility.ScreenPointToLocalPointInRectangle(transform.parent as RectTransform, screenPos, canvas.worldCamera, out localPos))
 						{
 							(transform as RectTransform).anchoredPosition = localPos;
 							// Returns true only in OneTime mode.
